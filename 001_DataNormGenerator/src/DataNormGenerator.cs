@@ -7,9 +7,7 @@ using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using DalroTo.Common;
-using DalroTo.Formatter;
 using DalroTo.Sales;
-using DalroTo.Formatter.Sales;
 using Dorvolia.BusinessLogic.Base;
 
 #endregion

@@ -1,5 +1,4 @@
 using System;
-using DalroTo.Formatter;
 using DalroTo.Sales;
 
 namespace DataNormGenerator

@@ -1,8 +1,5 @@
 using System;
 using Dorvolia.BusinessLogic.Base;
-using Dorvolia.BusinessLogic.Storage;
-using Dorvolia.BusinessLogic.Util;
-using Dorvolia.Persist;
 
 namespace DalroTo.Sales
 {

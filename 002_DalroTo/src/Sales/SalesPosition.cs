@@ -5,7 +5,6 @@ using System.Text;
 
 using Dorvolia.BusinessLogic.Base;
 using Dorvolia.BusinessLogic.Common;
-using Dorvolia.BusinessLogic.SB_Design;
 
 namespace DalroTo.Sales
 {

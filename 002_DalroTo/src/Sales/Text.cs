@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Runtime;
 using System.ComponentModel;
 using Dorvolia.DataAccess.Base;
-using Dorvolia.DataAccess.DataSchemes;
 using Dorvolia.BusinessLogic.Base;
 using Dorvolia.BusinessLogic.Common;
 using DalroTo.Address;

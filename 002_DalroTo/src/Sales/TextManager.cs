@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Dorvolia.DataAccess.Base;
 using Dorvolia.BusinessLogic.Base;
+using DalroTo.Address;
 
 namespace DalroTo.Sales
 {

@@ -1,0 +1,254 @@
+// Stand-in for the maker's business-object framework (Dorvolia.dll): the list of the business
+// objects of one type, loaded from the connected storage.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using Dorvolia.DataAccess.Base;
+
+namespace Dorvolia.BusinessLogic.Base
+{
+    public class BusinessObjectManager : IList, IDisposable
+    {
+        private readonly Type m_Type;
+        private readonly BusinessObject[] m_Parents;
+        private readonly Filter m_Filter;
+        private bool m_AllowEdit = true, m_AllowNew = true, m_AllowRemove = true;
+        private bool m_IsDisposed;
+
+        protected readonly List<BusinessObject> Items = new List<BusinessObject>();
+
+        public BusinessObjectManager(Type boType) : this(boType, null, (Filter)null) { }
+
+        public BusinessObjectManager(Type boType, Filter filter) : this(boType, null, filter) { }
+
+        public BusinessObjectManager(Type boType, BusinessObject parent) : this(boType, parent, (Filter)null) { }
+
+        public BusinessObjectManager(Type boType, BusinessObject parent, Filter filter)
+            : this(boType, filter, parent == null ? new BusinessObject[0] : new[] { parent })
+        {
+        }
+
+        /// <summary>
+        /// The children of both parents, e.g. the price rules of a stand for one price list.
+        /// </summary>
+        public BusinessObjectManager(Type boType, BusinessObject parent, BusinessObject parent2)
+            : this(boType, null, new[] { parent, parent2 })
+        {
+        }
+
+        private BusinessObjectManager(Type boType, Filter filter, BusinessObject[] parents)
+        {
+            m_Type = boType;
+            m_Filter = filter;
+            m_Parents = parents;
+            Load(null);
+        }
+
+        /// <summary>
+        /// The objects of the source whose OIDs are given.
+        /// </summary>
+        public BusinessObjectManager(BusinessObjectManager source, BusinessObject parent, ICollection<string> oids)
+        {
+            m_Type = source.m_Type;
+            m_Parents = parent == null ? new BusinessObject[0] : new[] { parent };
+            Items.AddRange(source.Items.Where(bo => oids.Contains(bo.OID)));
+        }
+
+        public Type BusinessObjectType
+        {
+            get { return m_Type; }
+        }
+
+        public BusinessObject Parent
+        {
+            get { return m_Parents.Length == 0 ? null : m_Parents[0]; }
+        }
+
+        public int Count
+        {
+            get { return Items.Count; }
+        }
+
+        public BusinessObject this[int index]
+        {
+            get { return Items[index]; }
+            set { Items[index] = value; }
+        }
+
+        object IList.this[int index]
+        {
+            get { return Items[index]; }
+            set { Items[index] = (BusinessObject)value; }
+        }
+
+        public virtual bool AllowEdit
+        {
+            get { return m_AllowEdit; }
+            set { m_AllowEdit = value; }
+        }
+
+        public virtual bool AllowNew
+        {
+            get { return m_AllowNew; }
+            set { m_AllowNew = value; }
+        }
+
+        public virtual bool AllowRemove
+        {
+            get { return m_AllowRemove; }
+            set { m_AllowRemove = value; }
+        }
+
+        public bool IsDisposed
+        {
+            get { return m_IsDisposed; }
+        }
+
+        /// <summary>
+        /// Appends the matching objects not yet in the list; returns how many.
+        /// </summary>
+        private int Load(Filter extra)
+        {
+            if (!DataStorage.Connected) return 0;
+            Filter filter = m_Filter == null ? extra : extra == null ? m_Filter : m_Filter & extra;
+            int added = 0;
+            foreach (BusinessObject bo in DataStorage.Connection.Load(m_Type, filter, m_Parents))
+            {
+                if (Items.Contains(bo)) continue;
+                Items.Add(bo);
+                added++;
+            }
+            return added;
+        }
+
+        public int ReloadObject(Filter filter)
+        {
+            return Load(filter);
+        }
+
+        /// <summary>
+        /// Takes a condition in the form "WHERE m_Column = 'value'".
+        /// </summary>
+        public int ReloadObject(string whereText)
+        {
+            return Load(new WhereFilter(whereText));
+        }
+
+        public void RefreshData()
+        {
+            Items.Clear();
+            Load(null);
+            Sort();
+        }
+
+        protected BusinessObject NewBusinessObject()
+        {
+            var bo = (BusinessObject)Activator.CreateInstance(m_Type, true);
+            bo.Parent = Parent;
+            return bo;
+        }
+
+        public BusinessObject GetNew()
+        {
+            return NewBusinessObject();
+        }
+
+        public virtual int Add(object value)
+        {
+            Items.Add((BusinessObject)value);
+            return Items.Count - 1;
+        }
+
+        public virtual void Remove(object value)
+        {
+            var bo = (BusinessObject)value;
+            if (Items.Remove(bo)) OnItemRemoved(bo);
+        }
+
+        public void RemoveAt(int index)
+        {
+            BusinessObject bo = Items[index];
+            Items.RemoveAt(index);
+            OnItemRemoved(bo);
+        }
+
+        protected virtual void OnItemRemoved(BusinessObject bo)
+        {
+        }
+
+        public bool Contains(object value)
+        {
+            return Items.Contains(value as BusinessObject);
+        }
+
+        public int IndexOf(object value)
+        {
+            return Items.IndexOf(value as BusinessObject);
+        }
+
+        public virtual void Sort()
+        {
+            Items.Sort((a, b) => a.CompareTo(b));
+        }
+
+        public void Sort(IComparer comparer)
+        {
+            Items.Sort((a, b) => comparer.Compare(a, b));
+        }
+
+        public bool TrueForAll<T>(Predicate<T> match)
+        {
+            return Items.Cast<T>().All(bo => match(bo));
+        }
+
+        public void Dispose()
+        {
+            m_IsDisposed = true;
+        }
+
+        public IEnumerator GetEnumerator()
+        {
+            return Items.GetEnumerator();
+        }
+
+        #region IList
+
+        void IList.Insert(int index, object value)
+        {
+            Items.Insert(index, (BusinessObject)value);
+        }
+
+        void IList.Clear()
+        {
+            Items.Clear();
+        }
+
+        bool IList.IsReadOnly
+        {
+            get { return false; }
+        }
+
+        bool IList.IsFixedSize
+        {
+            get { return false; }
+        }
+
+        void ICollection.CopyTo(Array array, int index)
+        {
+            ((ICollection)Items).CopyTo(array, index);
+        }
+
+        object ICollection.SyncRoot
+        {
+            get { return this; }
+        }
+
+        bool ICollection.IsSynchronized
+        {
+            get { return false; }
+        }
+
+        #endregion
+    }
+}
