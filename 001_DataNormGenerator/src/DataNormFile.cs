@@ -400,7 +400,7 @@ namespace DataNormGenerator
             /// construction, and {{0}} stays for the contents label when the file is opened. In
             /// version 4 the label is left-aligned in 35 characters.
             /// </summary>
-            private const string HEADER_V4 = "V {1:ddMMyy}(c){1:yyyy} Dorvolia Bauteile GmbH         Musterweg 1, D-12345 Beispiel           {{0,-35}}04{2}";
+            private const string HEADER_V4 = "V {1:ddMMyy}(c){1:yyyy} Dorvolia Bauteile GmbH          Musterweg 1, D-12345 Beispiel           {{0,-35}}04{2}";
             private const string HEADER_V5 = "V;050;{0};{1:yyyyMMdd};{2};{{0}};(C){1:yyyy} Dorvolia Bauteile GmbH;;Dorvolia Bauteile GmbH;;;Musterweg 1;D;12345;Beispiel;";
             private const string END_V4 = "";
             /// <summary>

@@ -156,6 +156,7 @@ namespace DataNormGenerator
                         node.Checked = true;
                 }
             }
+            m_SettingsChanged = false;   // AfterCheck of the group checks above is no change by the user
         }
 
         int GenerateDatanormFile(string path, int version)
@@ -319,6 +320,7 @@ namespace DataNormGenerator
                 cmbVarianten.SelectedIndex = 0;
 
             cmbVarianten.Enabled = cmbVarianten.Items.Count > 0;
+            clbVariantenwerte.Enabled = cmbVarianten.Enabled;
         }
 
         private void chkUseMaxSize_CheckedChanged(object sender, EventArgs e)

@@ -42,7 +42,7 @@ namespace Dorvolia.BusinessLogic.Base
             m_Type = boType;
             m_Filter = filter;
             m_Parents = parents;
-            Load(null);
+            Load(filter);
         }
 
         /// <summary>
@@ -70,9 +70,12 @@ namespace Dorvolia.BusinessLogic.Base
             get { return Items.Count; }
         }
 
+        /// <summary>
+        /// Null for an index that has no object.
+        /// </summary>
         public BusinessObject this[int index]
         {
-            get { return Items[index]; }
+            get { return index >= 0 && index < Items.Count ? Items[index] : null; }
             set { Items[index] = value; }
         }
 
@@ -106,12 +109,12 @@ namespace Dorvolia.BusinessLogic.Base
         }
 
         /// <summary>
-        /// Appends the matching objects not yet in the list; returns how many.
+        /// Appends the matching children of the manager's parents not yet in the list; returns
+        /// how many.
         /// </summary>
-        private int Load(Filter extra)
+        private int Load(Filter filter)
         {
             if (!DataStorage.Connected) return 0;
-            Filter filter = m_Filter == null ? extra : extra == null ? m_Filter : m_Filter & extra;
             int added = 0;
             foreach (BusinessObject bo in DataStorage.Connection.Load(m_Type, filter, m_Parents))
             {
@@ -138,7 +141,7 @@ namespace Dorvolia.BusinessLogic.Base
         public void RefreshData()
         {
             Items.Clear();
-            Load(null);
+            Load(m_Filter);
             Sort();
         }
 

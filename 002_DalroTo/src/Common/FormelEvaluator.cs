@@ -420,20 +420,20 @@ namespace DalroTo.Common
             // for both. Here the symbol must stand at the start or after a space or '(', a
             // narrower rule than BEFORE_SYMBOL.
             string result = Regex.Replace(source, "(?<=^|[ (])" + oldSymbol + "=(?<Quote>\"?)(?<vo>[A-Z0-9_]{" + sSplitPos +
-                "})(?<vn>[A-Z0-9_]{" + sRemainLength + @"})(?=\k<Quote>($|[ )]))",
+                "})(?<vn>[A-Z0-9_]{" + sRemainLength + @"})\k<Quote>(?=($|[ )]))",
                 oldSymbol + "=${Quote}${vo}${Quote} AND " + newSymbol + "=${Quote}${vn}${Quote}");
             // The whole value differs when either part differs, so `S<>"0010"` becomes `(S<>"00"
             // OR T<>"10")`. The rewritten values are shorter than oldLength, so no later pattern
             // matches them again.
             result = Regex.Replace(result, "(?<=^|[ (])" + oldSymbol + "<>(?<Quote>\"?)(?<vo>[A-Z0-9_]{" + sSplitPos +
-                "})(?<vn>[A-Z0-9_]{" + sRemainLength + @"})(?=\k<Quote>($|[ )]))",
+                "})(?<vn>[A-Z0-9_]{" + sRemainLength + @"})\k<Quote>(?=($|[ )]))",
                 "(" + oldSymbol + "<>${Quote}${vo}${Quote} OR " + newSymbol + "<>${Quote}${vn}${Quote})");
             // Ordering becomes lexicographic: the first part decides with a strict comparison and
             // only on a tie does the second part decide with the original operator, so `S<="0010"`
             // becomes `(S<"00" OR S="00" AND T<="10")`, which Formelauswerten reads correctly
             // because it splits at OR before AND.
             result = Regex.Replace(result, "(?<=^|[ (])" + oldSymbol + "(?<co><|>)(?<eq>=?)(?<Quote>\"?)(?<vo>[A-Z0-9_]{" + sSplitPos +
-                "})(?<vn>[A-Z0-9_]{" + sRemainLength + @"})(?=\k<Quote>($|[ )]))",
+                "})(?<vn>[A-Z0-9_]{" + sRemainLength + @"})\k<Quote>(?=($|[ )]))",
                 "(" + oldSymbol + "${co}${Quote}${vo}${Quote} OR " + oldSymbol + "=${Quote}${vo}${Quote} AND " + newSymbol +
                 "${co}${eq}${Quote}${vn}${Quote})");
             return result;

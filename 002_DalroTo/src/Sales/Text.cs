@@ -703,7 +703,7 @@ namespace DalroTo.Sales
                             {
                                 if (!var.GueltigeKombination(vaWert, vaw, var.AktivesRaster( ht)))
                                     throw new InvalidOperationException("Der Wert " + value + " passt nicht zum Variantenwert" + vaw.Variante + "(bei Variante " + var.Symbol + ")!");
-                                if (ht.ContainsKey(prms[0])) ht[prms[0]] = vaWert.ToString();
+                                if (ht.ContainsKey(prms[0])) ht[prms[0]] = vaWert;
                             }
                         }
                         break;
@@ -799,11 +799,11 @@ namespace DalroTo.Sales
 
             foreach (TextDetail td in text.TextDetails)
             {
-                // An incoming Textpart that directly follows the current last Textpart is merged
-                // into it, and each merge shifts later offsets down by one. Example: 3 details
+                // An incoming first Textpart that directly follows the current last Textpart is
+                // merged into it, which shifts later offsets down by one. Example: 3 details
                 // ending in a Textpart at 2 get FolgeZeile 3 there. The incoming Textpart 0 merges
                 // into 2, newPos drops to 2, and incoming detail 1 lands at index 3.
-                if (m_TextDetails.Count == tdIndex + 1 && td.TextdetailTyp == TextDetailTyp.Textpart)
+                if (m_TextDetails.Count == tdIndex + 1 && newPos == m_TextDetails.Count && td.TextdetailTyp == TextDetailTyp.Textpart)
                 {
                     m_TextDetails[tdIndex].Bezeichnung += td.Bezeichnung;
                     newPos--;
