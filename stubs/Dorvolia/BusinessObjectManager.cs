@@ -55,11 +55,6 @@ namespace Dorvolia.BusinessLogic.Base
             Items.AddRange(source.Items.Where(bo => oids.Contains(bo.OID)));
         }
 
-        public Type BusinessObjectType
-        {
-            get { return m_Type; }
-        }
-
         public BusinessObject Parent
         {
             get { return m_Parents.Length == 0 ? null : m_Parents[0]; }
