@@ -1,3 +1,4 @@
+using DalroTo.Sales;
 using Dorvolia.DataAccess.Base;
 using Dorvolia.DataAccess.XML;
 
@@ -12,6 +13,24 @@ namespace DataNormGenerator.Tests
         {
             if (!DataStorage.Connected) new XmlStorage("DATENRSA.XML");
             return DataStorage.Connection;
+        }
+
+        /// <summary>
+        /// The current stand for orders of a call.
+        /// </summary>
+        public static SB_Stand Stand(string aufruf)
+        {
+            Open();
+            return DV_Aufruf.GetByAufruf(aufruf).Akt_Stand();
+        }
+
+        public static PriceList List
+        {
+            get
+            {
+                Open();
+                return PriceList.StaticManager().ActivePriceList;
+            }
         }
     }
 }

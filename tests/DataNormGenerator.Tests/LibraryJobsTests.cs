@@ -26,21 +26,6 @@ namespace DataNormGenerator.Tests
 
         private static readonly DateTime Today = DateTime.Today;
 
-        private static SB_Stand Stand(string aufruf)
-        {
-            Data.Open();
-            return DV_Aufruf.GetByAufruf(aufruf).Akt_Stand();
-        }
-
-        private static PriceList List
-        {
-            get
-            {
-                Data.Open();
-                return PriceList.StaticManager().ActivePriceList;
-            }
-        }
-
         private static Language De => (Language)new BusinessObjectManager(typeof(Language), new SimpleFilter("CultureName", "de"))[0];
 
         private static Text DataText(SB_Stand stand, string typ) => Text.GetStaticManager()[De, stand, TextTyp.GetTextTyp(typ)];
@@ -53,7 +38,7 @@ namespace DataNormGenerator.Tests
             stand.GetFormelWerte(Combi(head), new[] { 0, value1, value2, 0, 0 });
 
         private static decimal Price(SB_Stand stand, string head, int value1 = 0, int value2 = 0, int amount = 1, DateTime? date = null) =>
-            stand.GetSinglePriceForDate(amount, new FormelEvaluator(Values(stand, head, value1, value2)), List, date ?? Today);
+            stand.GetSinglePriceForDate(amount, new FormelEvaluator(Values(stand, head, value1, value2)), Data.List, date ?? Today);
 
         private static string Lines(string text) => text.Replace("\r\n", "\n");
 
@@ -92,7 +77,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void L4_TextsOfAStandForItsCombination()
         {
-            SB_Stand fb = Stand("FB");
+            SB_Stand fb = Data.Stand("FB");
             Hashtable ht = Values(fb, "AL15015009010");
 
             Assert.Equal("Fensterbank Alu 150 x 1500 mm\nRAL 9010", Lines(DataText(fb, "Kurztext").GetText(ht, 40)));
@@ -116,7 +101,7 @@ namespace DataNormGenerator.Tests
 
             Assert.True(Text.GetStaticManager().ParseOrderKey("FBKS-200-1230-3020-E", position));
 
-            Assert.Same(Stand("FB"), position.SB_Stand);
+            Assert.Same(Data.Stand("FB"), position.SB_Stand);
             Assert.Equal("FB", position.DV_Aufruf);
             Assert.Equal("KS200SONDSRALE".PadRight(29), position.Varianten);
             Assert.Equal(1230, position.GetValue(1));
@@ -127,14 +112,14 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void L6_PricesAStandInTheActivePriceList()
         {
-            SB_Stand fb = Stand("FB");
+            SB_Stand fb = Data.Stand("FB");
             Hashtable ht = Values(fb, "AL15015009010");
 
-            Assert.Same(List, PriceList.StaticManager().GetListFromYear(2025));
+            Assert.Same(Data.List, PriceList.StaticManager().GetListFromYear(2025));
             Assert.Null(PriceList.StaticManager().NewPriceList);
             // 3 started 500 mm at 15.90, no colour surcharge for RAL 9010
-            Assert.Equal(47.70m, fb.GetSinglePriceForDate(1, new FormelEvaluator(ht), List, Today));
-            Assert.Equal("1.1 Fensterbänke Aluminium", DiscountGroup.GetStaticManager(List.DiscountSymbol).GetDiscountGroup((string)ht["RGR"]).Bezeichnung);
+            Assert.Equal(47.70m, fb.GetSinglePriceForDate(1, new FormelEvaluator(ht), Data.List, Today));
+            Assert.Equal("1.1 Fensterbänke Aluminium", DiscountGroup.GetStaticManager(Data.List.DiscountSymbol).GetDiscountGroup((string)ht["RGR"]).Bezeichnung);
         }
 
         [Theory]
@@ -144,7 +129,7 @@ namespace DataNormGenerator.Tests
         [InlineData("RL", "AL30001250WSM", 30.992)]  // two parts of 1500 mm, the motor (2600 g) once
         public void L7_WeighsAStandFromItsWeightRules(string aufruf, string head, double kg)
         {
-            SB_Stand stand = Stand(aufruf);
+            SB_Stand stand = Data.Stand(aufruf);
 
             Assert.Equal(kg, stand.GetWeight(Values(stand, head)), 6);
         }
@@ -152,7 +137,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void L8_EnumeratesTheCombinationsTheValidityGroupsAllow()
         {
-            SB_Stand fb = Stand("FB");
+            SB_Stand fb = Data.Stand("FB");
             var vars = new List<Variante> { fb.Varianten["M"], fb.Varianten["F"] };
             var werte = vars.Select(v => v.VariantenWerte.Cast<VariantenWert>().ToList()).ToList();
 
@@ -182,7 +167,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void L10_APositionFollowsItsStand()
         {
-            SB_Stand fb = Stand("FB"), rl = Stand("RL");
+            SB_Stand fb = Data.Stand("FB"), rl = Data.Stand("RL");
             var position = new Position { SB_Stand = rl };
 
             Assert.Equal("AL15001250WSG".PadRight(29), position.Varianten);
@@ -242,7 +227,7 @@ namespace DataNormGenerator.Tests
         {
             DateTime? at = date.Length == 0 ? (DateTime?)null : DateTime.Parse(date);
 
-            Assert.Equal((decimal)price, Price(Stand(aufruf), head, size, 0, amount, at));
+            Assert.Equal((decimal)price, Price(Data.Stand(aufruf), head, size, 0, amount, at));
         }
 
         [Theory]
@@ -252,15 +237,15 @@ namespace DataNormGenerator.Tests
         [InlineData(9007, 120, 56.29)] // metallic
         public void Prices_ColourFactorOfAFreeRalColour(int ral, int percent, double price)
         {
-            Assert.Equal(percent / 100m, List.GetColorFactor(ral));
-            Assert.Equal((decimal)price, Price(Stand("FB"), "AL1501500SRAL", 0, ral));
+            Assert.Equal(percent / 100m, Data.List.GetColorFactor(ral));
+            Assert.Equal((decimal)price, Price(Data.Stand("FB"), "AL1501500SRAL", 0, ral));
         }
 
         [Fact]
         public void Prices_AFreeRalColourNeedsAKnownNumber()
         {
-            Assert.Equal(1m, List.GetColorFactor(1234));
-            Assert.Throws<ArgumentOutOfRangeException>(() => Price(Stand("FB"), "AL1501500SRAL", 0, 1234));
+            Assert.Equal(1m, Data.List.GetColorFactor(1234));
+            Assert.Throws<ArgumentOutOfRangeException>(() => Price(Data.Stand("FB"), "AL1501500SRAL", 0, 1234));
         }
 
         [Theory]
@@ -269,7 +254,7 @@ namespace DataNormGenerator.Tests
         [InlineData("KU30001000GRG", 473.04)] // 2 * 219.00 + 8 % surcharge on each part
         public void Prices_PartitionsArePricedPartByPart(string head, double price)
         {
-            Assert.Equal((decimal)price, Price(Stand("RL"), head));
+            Assert.Equal((decimal)price, Price(Data.Stand("RL"), head));
         }
 
         [Theory]
@@ -278,7 +263,7 @@ namespace DataNormGenerator.Tests
         [InlineData(2000, new[] { 2000 })]
         public void Partitions_SplitASizeIntoEqualParts(int size, int[] parts)
         {
-            VariantPartition partition = Stand("RL").Varianten["B"].Partition;
+            VariantPartition partition = Data.Stand("RL").Varianten["B"].Partition;
 
             Assert.Equal(parts, partition.GetParts(size, new FormelEvaluator(new Hashtable())));
         }
@@ -286,8 +271,8 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void PriceScales_ChosenByAmountFilterAndDate()
         {
-            SB_Stand rl = Stand("RL");
-            PriceRule rule = rl.Preise(List)[0];
+            SB_Stand rl = Data.Stand("RL");
+            PriceRule rule = rl.Preise(Data.List)[0];
             PriceScaleManager scales = rule.MengenStaffel;
             var filters = new ValueCatalog(PriceScale.PRICESCALE_FILTER_CATALOG);
             ValueCatalogEntry none = filters[0], exhibit = filters[1], contract = filters[2];
@@ -310,8 +295,8 @@ namespace DataNormGenerator.Tests
             Assert.True(scales.StillNeeded(s1, new DateTime(2098, 12, 31)));
             Assert.True(scales.StillNeeded(s3, new DateTime(2100, 1, 1)));
 
-            Assert.Equal(new[] { new DateTime(2099, 1, 1), new DateTime(2099, 7, 1) }, rl.Preise(List).GetChangeDates(Today));
-            Assert.Equal(new[] { new DateTime(2099, 7, 1) }, rl.Preise(List).GetChangeDates(new DateTime(2099, 3, 1)));
+            Assert.Equal(new[] { new DateTime(2099, 1, 1), new DateTime(2099, 7, 1) }, rl.Preise(Data.List).GetChangeDates(Today));
+            Assert.Equal(new[] { new DateTime(2099, 7, 1) }, rl.Preise(Data.List).GetChangeDates(new DateTime(2099, 3, 1)));
         }
 
         #endregion
@@ -328,7 +313,7 @@ namespace DataNormGenerator.Tests
         [InlineData("RL", "P=AL B=3000 H=1500", true)]
         public void ValidityGroups_InTableAndFormulaMode(string aufruf, string values, bool valid)
         {
-            SB_Stand stand = Stand(aufruf);
+            SB_Stand stand = Data.Stand(aufruf);
             var ht = new Hashtable();
             foreach (string[] pair in values.Split(' ').Select(v => v.Split('=')))
             {
@@ -344,7 +329,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void ValidityGroups_LimitEnumerationAndChoiceByDepartment()
         {
-            SB_Stand rl = Stand("RL"), fb = Stand("FB");
+            SB_Stand rl = Data.Stand("RL"), fb = Data.Stand("FB");
             var vars = new List<Variante> { rl.Varianten["P"], rl.Varianten["B"], rl.Varianten["H"] };
             var werte = vars.Select(v => v.VariantenWerte.Cast<VariantenWert>().ToList()).ToList();
             var sizes = new Hashtable();
@@ -369,7 +354,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void Combinations_StartSubFullAndWithParameters()
         {
-            SB_Stand rl = Stand("RL");
+            SB_Stand rl = Data.Stand("RL");
             var position = new Position { SB_Stand = rl };
             Hashtable ht = rl.GetFormelWerte(position);
             string[] symbols = { "F", "P" };
@@ -391,7 +376,7 @@ namespace DataNormGenerator.Tests
         [InlineData("AL", 1234, 3000, 1234)]
         public void Rasters_ChosenByConditionAndCorrectingASize(string material, int size, int max, int corrected)
         {
-            Variante length = Stand("FB").Varianten["L"];
+            Variante length = Data.Stand("FB").Varianten["L"];
             var ht = new Hashtable { ["M"] = material };
             VariantenWert free = length.FindeVariantenWert("SOND");
 
@@ -559,7 +544,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void Texts_JoinAppendsAnotherTextOnANewLine()
         {
-            SB_Stand fb = Stand("FB");
+            SB_Stand fb = Data.Stand("FB");
             Hashtable ht = Values(fb, "AL15015009010");
             Text afterText = Template(fb, "P0 Kopf");
             Text afterInsert = Template(fb, "I0 T.WERT|0|0|Right");
@@ -610,7 +595,7 @@ namespace DataNormGenerator.Tests
         [InlineData("FBKS-1234", "!", 0, null)]                             // off the raster of KS
         public void OrderKeys_WithSelectsInsertsAndAddOns(string key, string head, int length, string addOns)
         {
-            SB_Stand fb = Stand("FB");
+            SB_Stand fb = Data.Stand("FB");
             Text text = Template(fb, "P1 FB", "S6 M", "C4 AL", "P0 AL", "C0 KS", "P0 KS", "P7 -",
                 "S12 L", "C10 SOND", "I0 L.WERT|0|0|Right", "C0 1000 1500 2000", "I0 L.WERT|0|0|Right",
                 "A13 -E|\"Endkappen\"", "A0 -Z(\\d+)|\"Zuschnitt $1\"");

@@ -17,28 +17,13 @@ namespace DataNormGenerator.Tests
     /// </summary>
     public class StorageTests
     {
-        private static SB_Stand Stand(string aufruf)
-        {
-            Data.Open();
-            return DV_Aufruf.GetByAufruf(aufruf).Akt_Stand();
-        }
-
-        private static PriceList List
-        {
-            get
-            {
-                Data.Open();
-                return PriceList.StaticManager().ActivePriceList;
-            }
-        }
-
         [Fact]
         public void FieldsComeFromTheirColumnsAndReferencesFromTheirOids()
         {
-            SB_Stand fb = Stand("FB"), rl = Stand("RL");
+            SB_Stand fb = Data.Stand("FB"), rl = Data.Stand("RL");
             DV_Aufruf call = DV_Aufruf.GetByAufruf("FB");
-            PriceRule rule = fb.Preise(List)[0];
-            PriceScaleManager scales = rl.Preise(List)[0].MengenStaffel;
+            PriceRule rule = fb.Preise(Data.List)[0];
+            PriceScaleManager scales = rl.Preise(Data.List)[0].MengenStaffel;
             DatanormStand dn = call.DatanormStaende[0];
             Text text = new TextManager(fb).Cast<Text>().Single(t => t.Bezeichnung == "Fensterbank Kurztext");
 
@@ -46,8 +31,8 @@ namespace DataNormGenerator.Tests
             Assert.Equal(12, call.SBnummer);
             Assert.Equal(StandStatus.Freigegeben, fb.Status);
             Assert.Same(call, fb.Aufruf);
-            Assert.Equal(2, List.Decimals);
-            Assert.Equal(PriceListStates.Freigegeben, List.PriceListState);
+            Assert.Equal(2, Data.List.Decimals);
+            Assert.Equal(PriceListStates.Freigegeben, Data.List.PriceListState);
             Assert.Equal(PriceType.BasePrice, rule.Preistyp);
             Assert.Equal(1.0, rule.Factor);
             Assert.Equal("(L.WERT+499)/500", rule.AmountFactor);
@@ -64,8 +49,8 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void SourceManagerPathsStartAtTheParent()
         {
-            SB_Stand fb = Stand("FB");
-            PriceRule rule = fb.Preise(List)[0];
+            SB_Stand fb = Data.Stand("FB");
+            PriceRule rule = fb.Preise(Data.List)[0];
             Gueltigkeitsgruppe group = (Gueltigkeitsgruppe)fb.Gueltigkeiten[0];
 
             // "Parent.Varianten": from the rule (or group) to its stand's variants
@@ -73,13 +58,13 @@ namespace DataNormGenerator.Tests
             Assert.Same(fb.Varianten["F"], ((Gueltigkeitsvariante)new BusinessObjectManager(typeof(Gueltigkeitsvariante), group)[1]).Variante);
             // "Conditions": the stand's conditions
             Assert.Same(fb.Conditions[0], rule.Condition);
-            Assert.Same(fb.Conditions[1], fb.Preise(List)[2].Condition);
+            Assert.Same(fb.Conditions[1], fb.Preise(Data.List)[2].Condition);
         }
 
         [Fact]
         public void OneObjectPerRowWithItsParent()
         {
-            SB_Stand fb = Stand("FB");
+            SB_Stand fb = Data.Stand("FB");
             Variante material = fb.Varianten["M"];
 
             Assert.Same(fb, ((BusinessObject)material).Parent);
@@ -97,7 +82,7 @@ namespace DataNormGenerator.Tests
             ["IN"] = () => new SimpleFilter("Symbol", "IN ('M','P')"),
             ["comparison"] = () => new SimpleFilter("Position", ">= 11"),
             ["LIKE"] = () => new SimpleFilter("Bezeichnung", "LIKE 'Br%'"),
-            ["&"] = () => new SimpleFilter("Symbol", "F") & new ParentFilter(Stand("FB")),
+            ["&"] = () => new SimpleFilter("Symbol", "F") & new ParentFilter(Data.Stand("FB")),
             ["!"] = () => !new SimpleFilter("Numerisch", true),
             ["child"] = () => new ChildFilter(typeof(VariantenRaster), new SimpleFilter("Max", 3000)),
             ["any child"] = () => new ChildFilter(typeof(VariantPartition), null),
@@ -140,7 +125,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void StringListsAndAllChildren()
         {
-            SB_Stand rl = Stand("RL");
+            SB_Stand rl = Data.Stand("RL");
             var texts = new TextManager(rl);
 
             Assert.Equal(new[] { "FB" }, DataStorage.Connection.GetStringList(typeof(DV_Aufruf), "m_Aufruf",
@@ -154,9 +139,9 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void SortedManagersKeepSortNrOrder()
         {
-            Variante colour = Stand("FB").Varianten["F"];
+            Variante colour = Data.Stand("FB").Varianten["F"];
 
-            Assert.Equal(new[] { "M", "T", "L", "F", "E" }, Stand("FB").Varianten.Cast<Variante>().Select(v => v.Symbol));
+            Assert.Equal(new[] { "M", "T", "L", "F", "E" }, Data.Stand("FB").Varianten.Cast<Variante>().Select(v => v.Symbol));
             Assert.Equal(new[] { "9010", "9016", "7016", "9006", "SRAL" }, colour.VariantenWerte.Cast<VariantenWert>().Select(v => v.Variante));
             // the catalog entries stand in another order in the data (DNG01..DNG03, PSF00..PSF02)
             Assert.Equal(new[] { "PSF00", "DNG01", "PSF01", "DNG02", "PSF02", "DNG03" },
@@ -166,7 +151,7 @@ namespace DataNormGenerator.Tests
         [Fact]
         public void ReadOnlyRightsRefuseSaving()
         {
-            DV_Aufruf call = Stand("FB").Aufruf;
+            DV_Aufruf call = Data.Stand("FB").Aufruf;
             List<TableMapping> mappings = DataStorage.Connection.TableMappings.ToList();
             List<TableRights> rights = mappings.Select(m => m.Rights).ToList();
             try
