@@ -553,6 +553,8 @@ namespace DataNormGenerator.Tests
             afterInsert.Join(Template(fb, "P1 x = ", "I0 L.WERT|0|0|Right"));
             Text twoParts = Template(fb, "P0 Kopf");
             twoParts.Join(Template(fb, "P1 x", "P0 y"));
+            Text onePart = Template(fb, "P0 Kopf");
+            onePart.Join(Template(fb, "P0 x"));
             Text intoEmpty = Template(fb);
             intoEmpty.Join(Template(fb, "I1 T.WERT|0|0|Right", "P0  mm"));
 
@@ -560,6 +562,7 @@ namespace DataNormGenerator.Tests
             Assert.Equal(5, afterText.TextDetails.Count);
             Assert.Equal("150\r\nx = 1500", afterInsert.GetText(ht, 0));
             Assert.Equal("Kopf\r\nxy", twoParts.GetText(ht, 0));  // only the first part is merged
+            Assert.Equal("Kopf\r\nx", onePart.GetText(ht, 0));
             Assert.Equal("150 mm", intoEmpty.GetText(ht, 0));
             Assert.Throws<InvalidOperationException>(() => DataText(fb, "Kurztext").Join(afterText));
             Assert.Throws<ArgumentNullException>(() => afterText.Join(null));

@@ -800,13 +800,15 @@ namespace DalroTo.Sales
             foreach (TextDetail td in text.TextDetails)
             {
                 // An incoming first Textpart that directly follows the current last Textpart is
-                // merged into it, which shifts later offsets down by one. Example: 3 details
-                // ending in a Textpart at 2 get FolgeZeile 3 there. The incoming Textpart 0 merges
-                // into 2, newPos drops to 2, and incoming detail 1 lands at index 3.
+                // merged into it and passes on its link, which shifts later offsets down by one.
+                // Example: 3 details ending in a Textpart at 2 get FolgeZeile 3 there. The
+                // incoming Textpart 0 merges into 2, newPos drops to 2, its FolgeZeile 1 becomes
+                // 3 at 2, and incoming detail 1 lands at index 3.
                 if (m_TextDetails.Count == tdIndex + 1 && newPos == m_TextDetails.Count && td.TextdetailTyp == TextDetailTyp.Textpart)
                 {
                     m_TextDetails[tdIndex].Bezeichnung += td.Bezeichnung;
                     newPos--;
+                    m_TextDetails[tdIndex].FolgeZeile = td.FolgeZeile > 0 ? td.FolgeZeile + newPos : 0;
                 }
                 else
                 {
