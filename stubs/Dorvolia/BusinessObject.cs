@@ -15,7 +15,6 @@ namespace Dorvolia.BusinessLogic.Base
     {
         private string oid = Guid.NewGuid().ToString("N");
         private bool isNew = true;
-        private bool isDisposed;
 
         public string OID
         {
@@ -27,11 +26,6 @@ namespace Dorvolia.BusinessLogic.Base
         public bool IsNew
         {
             get { return isNew; }
-        }
-
-        public bool IsDisposed
-        {
-            get { return isDisposed; }
         }
 
         /// <summary>
@@ -66,7 +60,6 @@ namespace Dorvolia.BusinessLogic.Base
 
         protected virtual void Dispose(bool disposing)
         {
-            isDisposed = true;
         }
 
         public virtual int CompareTo(object obj)

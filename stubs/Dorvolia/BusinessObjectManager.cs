@@ -8,7 +8,7 @@ using Dorvolia.DataAccess.Base;
 
 namespace Dorvolia.BusinessLogic.Base
 {
-    public class BusinessObjectManager : IList, IDisposable
+    public class BusinessObjectManager : IEnumerable, IDisposable
     {
         private readonly Type m_Type;
         private readonly BusinessObject[] m_Parents;
@@ -72,12 +72,6 @@ namespace Dorvolia.BusinessLogic.Base
         {
             get { return index >= 0 && index < Items.Count ? Items[index] : null; }
             set { Items[index] = value; }
-        }
-
-        object IList.this[int index]
-        {
-            get { return Items[index]; }
-            set { Items[index] = (BusinessObject)value; }
         }
 
         public virtual bool AllowEdit
@@ -180,11 +174,6 @@ namespace Dorvolia.BusinessLogic.Base
             return Items.Contains(value as BusinessObject);
         }
 
-        public int IndexOf(object value)
-        {
-            return Items.IndexOf(value as BusinessObject);
-        }
-
         public virtual void Sort()
         {
             Items.Sort((a, b) => a.CompareTo(b));
@@ -209,44 +198,5 @@ namespace Dorvolia.BusinessLogic.Base
         {
             return Items.GetEnumerator();
         }
-
-        #region IList
-
-        void IList.Insert(int index, object value)
-        {
-            Items.Insert(index, (BusinessObject)value);
-        }
-
-        void IList.Clear()
-        {
-            Items.Clear();
-        }
-
-        bool IList.IsReadOnly
-        {
-            get { return false; }
-        }
-
-        bool IList.IsFixedSize
-        {
-            get { return false; }
-        }
-
-        void ICollection.CopyTo(Array array, int index)
-        {
-            ((ICollection)Items).CopyTo(array, index);
-        }
-
-        object ICollection.SyncRoot
-        {
-            get { return this; }
-        }
-
-        bool ICollection.IsSynchronized
-        {
-            get { return false; }
-        }
-
-        #endregion
     }
 }

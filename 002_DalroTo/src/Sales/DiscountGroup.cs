@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using Dorvolia.BusinessLogic.Base;
+using Dorvolia.Common;
 using Dorvolia.DataAccess.Base;
 
 using DS = Dorvolia.DataAccess.Base.DataStorage;
