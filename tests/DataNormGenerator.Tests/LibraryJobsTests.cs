@@ -146,6 +146,31 @@ namespace DataNormGenerator.Tests
             Assert.Equal(new[] { "AL9010", "AL9016", "AL7016", "AL9006", "ALSRAL", "KS9010", "KS9016", "KS7016", "KSSRAL" },
                 combis.Select(c => fb.GetSubCombination(c, new[] { "M", "F" })));
             Assert.Equal(2 * 3 * 4 * 5 * 2, fb.DataNormCount);
+
+            // A one-variant group limits its variant also when that variant comes first. It is
+            // for a department other than the program's, which generates in parallel tests.
+            var group = (Gueltigkeitsgruppe)fb.Gueltigkeiten.GetNew();
+            group.AlsFormel = true;
+            group.Department = (SalesDepartment)2;
+            fb.Gueltigkeiten.Add(group);
+            try
+            {
+                Gueltigkeitsvariante gv = group.Varianten.GetNew();
+                gv.Variante = fb.Varianten["T"];
+                group.Varianten.Add(gv);
+                var gf = (Gueltigkeitsformel)group.Formeln.GetNew();
+                gf.Formel = "T<>\"250\"";
+                group.Formeln.Add(gf);
+                vars = new List<Variante> { fb.Varianten["T"], fb.Varianten["M"] };
+                werte = vars.Select(v => v.VariantenWerte.Cast<VariantenWert>().ToList()).ToList();
+
+                Assert.DoesNotContain("250", fb.GetEnumerator(vars, werte, new Hashtable()).Cast<string>()
+                    .Select(c => fb.GetSubCombination(c, new[] { "T" })));
+            }
+            finally
+            {
+                fb.Gueltigkeiten.Remove(group);
+            }
         }
 
         [Fact]

@@ -889,7 +889,7 @@ namespace DalroTo.Sales
                     }
                 }
 
-                if (maxIndex > 0)
+                if (maxIndex >= 0)
                     gruppen[maxIndex].Add(gg);
             }
 
