@@ -582,6 +582,8 @@ namespace DataNormGenerator.Tests
             onePart.Join(Template(fb, "P0 x"));
             Text intoEmpty = Template(fb);
             intoEmpty.Join(Template(fb, "I1 T.WERT|0|0|Right", "P0  mm"));
+            Text withGosub = Template(fb, "I0 T.WERT|0|0|Right");
+            withGosub.Join(Template(fb, "P1 x = ", "G0 3", "P0 nie", "I0 L.WERT|0|0|Right"));
 
             Assert.Equal("Kopf\r\nAusladung: 150 mm\r\nLänge: 1500 mm", afterText.GetText(ht, 0));
             Assert.Equal(5, afterText.TextDetails.Count);
@@ -589,6 +591,7 @@ namespace DataNormGenerator.Tests
             Assert.Equal("Kopf\r\nxy", twoParts.GetText(ht, 0));  // only the first part is merged
             Assert.Equal("Kopf\r\nx", onePart.GetText(ht, 0));
             Assert.Equal("150 mm", intoEmpty.GetText(ht, 0));
+            Assert.Equal("150\r\nx = 1500", withGosub.GetText(ht, 0));  // the Gosub target is shifted
             Assert.Throws<InvalidOperationException>(() => DataText(fb, "Kurztext").Join(afterText));
             Assert.Throws<ArgumentNullException>(() => afterText.Join(null));
         }

@@ -813,8 +813,10 @@ namespace DalroTo.Sales
                 else
                 {
                     TextDetail newDetail = (TextDetail)td.Copy();
-                    // FolgeZeile 0 marks the chain end and is not shifted.
+                    // FolgeZeile 0 marks the chain end and is not shifted. A Gosub's target in
+                    // Bezeichnung is an index into the same list and is shifted as well.
                     if (newDetail.FolgeZeile > 0) newDetail.FolgeZeile += newPos;
+                    if (newDetail.TextdetailTyp == TextDetailTyp.Gosub) newDetail.Bezeichnung = (Convert.ToInt32(newDetail.Bezeichnung) + newPos).ToString();
                     m_TextDetails.Add(newDetail);
                 }
             }
