@@ -27,7 +27,7 @@ namespace DataNormGenerator
         {
             get { return string.Join("\r\n", m_ShortDescription); }
             // Blank lines are dropped before counting. One or two lines of at most 40 characters
-            // each are accepted; a text made only of line breaks ends up with no lines.
+            // each are accepted; a text made only of line breaks gives two empty lines.
             set
             {
                 if (string.IsNullOrEmpty(value)) throw new ArgumentNullException("value");
@@ -37,9 +37,9 @@ namespace DataNormGenerator
                 {
                     if (s.Length > 40) throw new ArgumentOutOfRangeException("value", "Die maximale Länge für die Textzeilen ist 40 Zeichen!");
                 }
-                // A single line is padded with an empty second line, so ShortTextLine(1) still
-                // returns a value. For example, "Bolt M8" is stored as {"Bolt M8", ""}.
-                m_ShortDescription = l.Length == 1 ? new string[] { l[0], string.Empty } : l;
+                // Fewer lines are padded with empty ones, so ShortTextLine(0) and (1) still return a
+                // value. For example, "Bolt M8" is stored as {"Bolt M8", ""}.
+                m_ShortDescription = l.Length < 2 ? new string[] { l.Length == 1 ? l[0] : string.Empty, string.Empty } : l;
             }
         }
 

@@ -314,8 +314,8 @@ namespace DataNormGenerator
             m_Folder = folder;
             m_ArticleFile = new DataNormBaseFile(m_Folder, "DATANORM.001", 'A', m_Currency, m_Version);
             m_Suffix = 1;
-            CreateDiscountGroupFile(Path.Combine(folder, "DATANORM.RAB"));
-            CreateWareGroupFile(Path.Combine(folder, "DATANORM.WRG"));
+            CreateDiscountGroupFile("DATANORM.RAB");
+            CreateWareGroupFile("DATANORM.WRG");
         }
 
         public void Close()

@@ -169,8 +169,9 @@ namespace DataNormGenerator
                 if (!m_DatanormVarianten.ContainsKey(v.Symbol))
                 {
                     m_FehlendeVarianten.Add(v);
-                    //Aktuelle Variante aus Liste entfernen, da dies eine Zusatzvariante ist
-                    m_Varianten.RemoveAt(m_Varianten.Count - 1);
+                    //Einen Platzhalter aus der Liste entfernen, da dies eine Zusatzvariante ist; der
+                    //Platzhalter einer im Stand fehlenden Datanorm-Variante bleibt sonst stehen
+                    m_Varianten.RemoveAt(m_Varianten.FindLastIndex(p => p.Symbol == null));
                 }
             }
 
@@ -306,7 +307,7 @@ namespace DataNormGenerator
                     {
                         // Splitting is done only before a new long text, so an article never ends
                         // up in a file without its long text.
-                        UseNextSuffix(m_ArticleGroup.Description);
+                        UseNextSuffix(m_ArticleGroup?.Description);
                     }
                     m_DNfile.WriteText(new DataNormText(articleDummy.LongTextName, m_Langtext.GetText(ht, 40),Datanormtexttypen.Langtext));
                     m_DatanormLangTexte.Add(langTextNumber);
@@ -314,6 +315,7 @@ namespace DataNormGenerator
 
 
                 //Verweise ermitteln
+                articleDummy.Reference = null;
                 var reference = new DataNormReference();
                 foreach (SB_Zusatz re in m_ReferenceList)
                 {

@@ -51,9 +51,11 @@ namespace DataNormGenerator
 
         public string GetEntry(int i)
         {
-            // The name is upper-cased and cut to eight characters; a name without a dot has no
-            // extension part and makes the format call fail.
-            string[] nameteile = m_Names[i].ToUpper().Split('.');
+            // The name is upper-cased, split at its last dot and cut to eight characters; a name
+            // without a dot has an empty extension.
+            string name = m_Names[i].ToUpper();
+            int dot = name.LastIndexOf('.');
+            string[] nameteile = dot < 0 ? new[] { name, string.Empty } : new[] { name.Substring(0, dot), name.Substring(dot + 1) };
             if (nameteile[0].Length > 8) nameteile[0] = nameteile[0].Substring(0, 8);
 
             // Entry numbers start at 01, two digits.

@@ -166,32 +166,38 @@ namespace DataNormGenerator
 
             m_Generator = new DataNormGenerator(m_Texte, DNfile);
 
-            // Datei öffnen
-            DNfile.Open(path);
-
-            if (chkUseMaxSize.Checked)
-                m_Generator.FileSplitSize = (int)nUDmaxMBs.Value * 1000000;
-            foreach (TreeNode rootNode in tvDNstaende.Nodes)
+            // Closed also when generating throws, so the files and the log are released.
+            try
             {
-                if (chkSeparateGroups.Checked)
-                    m_Generator.UseNextSuffix(((ValueCatalogEntry)rootNode.Tag).Description);
-                foreach (TreeNode node in rootNode.Nodes)
+                // Datei öffnen
+                DNfile.Open(path);
+
+                if (chkUseMaxSize.Checked)
+                    m_Generator.FileSplitSize = (int)nUDmaxMBs.Value * 1000000;
+                foreach (TreeNode rootNode in tvDNstaende.Nodes)
                 {
-                    // nicht ausgewählt?
-                    if (!node.Checked) continue;
+                    if (chkSeparateGroups.Checked)
+                        m_Generator.UseNextSuffix(((ValueCatalogEntry)rootNode.Tag).Description);
+                    foreach (TreeNode node in rootNode.Nodes)
+                    {
+                        // nicht ausgewählt?
+                        if (!node.Checked) continue;
 
-                    DatanormStand stand = (DatanormStand)node.Tag;
-                    lblAufruf.Text = stand.Description;
-                    // Generation runs on the UI thread; DoEvents lets the label repaint between
-                    // stands.
-                    Application.DoEvents(); // force update of display...
-                    entries += m_Generator.GenerateProductEntries(stand);
+                        DatanormStand stand = (DatanormStand)node.Tag;
+                        lblAufruf.Text = stand.Description;
+                        // Generation runs on the UI thread; DoEvents lets the label repaint between
+                        // stands.
+                        Application.DoEvents(); // force update of display...
+                        entries += m_Generator.GenerateProductEntries(stand);
 
-                    Application.DoEvents(); // force update of display...
+                        Application.DoEvents(); // force update of display...
+                    }
                 }
             }
-
-            m_Generator.Close();
+            finally
+            {
+                m_Generator.Close();
+            }
             lblAufruf.Text = String.Empty;
 
             return entries;

@@ -79,7 +79,10 @@ namespace DataNormGenerator.Tests
         public void OpenWritesDiscountAndProductGroupFilesWithHeaderAndTrailer(int version, string headerStart, string headerEnd,
             string firstDiscountGroup, string company, string productGroup, string trailer)
         {
-            var file = Open(version, out string folder);
+            string folder = "dnf-" + Guid.NewGuid().ToString("N"); // a relative folder
+            Directory.CreateDirectory(folder);
+            var file = new DataNormFile(version);
+            Call(file, "Open", folder);
             file.Close();
 
             string[] rab = Lines(folder, "DATANORM.RAB"), wrg = Lines(folder, "DATANORM.WRG");
@@ -146,13 +149,16 @@ namespace DataNormGenerator.Tests
         [Theory]
         [InlineData(4, null)]
         [InlineData(5, "G;N;GFBALU001;01;1A;FBALU;PDF;Datenblatt Alu-Fensterbank;" + RL +
-            "G;N;GFBALU001;02;2B;MONTAGEA;PDF;Montageanleitung;" + RL + "E;4;")]
-        public void ReferenceRecords_OnlyInVersion5_NamesUpperCasedAndCutToEight(int version, string expected)
+            "G;N;GFBALU001;02;2B;MONTAGEA;PDF;Montageanleitung;" + RL +
+            "G;N;GFBALU001;03;3C;LIESMICH;;Hinweise;" + RL + "G;N;GFBALU001;04;4D;PLAN.V2;PDF;Plan;" + RL + "E;6;")]
+        public void ReferenceRecords_OnlyInVersion5_NamesUpperCasedSplitAtTheLastDotAndCutToEight(int version, string expected)
         {
             var file = Open(version, out string folder);
             var reference = new DataNormReference { ReferenceNumber = "GFBALU001" };
             reference.AddReference("1A|fbalu.pdf|Datenblatt Alu-Fensterbank");
             reference.AddReference("2B|Montageanleitung.pdf|Montageanleitung");
+            reference.AddReference("3C|liesmich|Hinweise");
+            reference.AddReference("4D|plan.v2.pdf|Plan");
             file.WriteReference(reference);
             file.Close();
 
@@ -211,19 +217,47 @@ namespace DataNormGenerator.Tests
         /// <summary>
         /// Generates the stand "Fensterbank Aluminium" as the form does, with and without a maximum
         /// file size: every article file defines each long text, dimension text and reference once,
-        /// before the first article that names it; articles with equal texts share them.
+        /// before the first article that names it; articles with equal texts share them. The last
+        /// case takes the stand without product group, with a Datanorm variant ahead of the others
+        /// that the stand lacks, and with references only for articles up to 200 mm.
         /// </summary>
         [Theory]
-        [InlineData(0)]
-        [InlineData(3000)]
-        public void GeneratorSharesTextsAndReferencesWithinAFile_AndSplitsOnlyBeforeANewLongText(long splitSize)
+        [InlineData(0, true)]
+        [InlineData(3000, true)]
+        [InlineData(3000, false)]
+        public void GeneratorSharesTextsAndReferencesWithinAFile_AndSplitsOnlyBeforeANewLongText(long splitSize, bool asShipped)
         {
             var file = Open(5, out string folder);
             var generator = new DataNormGenerator(new TextManager(), file) { FileSplitSize = splitSize };
             DatanormStand stand = new AufrufManager().Cast<DV_Aufruf>().SelectMany(a => a.DatanormStaende.Cast<DatanormStand>())
                 .Single(s => s.Description == "Fensterbank Aluminium");
-            Assert.Equal(18, generator.GenerateProductEntries(stand));
-            generator.Close();
+            FieldInfo itemGroup = typeof(DatanormStand).GetField("m_ItemGroup", BindingFlags.Instance | BindingFlags.NonPublic);
+            object group = itemGroup.GetValue(stand);
+            var references = stand.Aufruf.Akt_Stand().ZusatzWerte.Cast<SB_Zusatz>().Where(z => z.Symbol == "EXT").ToDictionary(z => z, z => z.Auszuwerten);
+            DatanormVariante missing = stand.DatanormVarianten.GetNew();
+            if (!asShipped)
+            {
+                itemGroup.SetValue(stand, null);
+                foreach (SB_Zusatz z in references.Keys) z.Auszuwerten = "T<>\"250\"";
+                missing.Symbol = "Z";
+                missing.Position = 20;
+                missing.Length = 1;
+                missing.Factor = 36;
+                missing.Values = "_";
+                stand.DatanormVarianten.Add(missing);
+                stand.DatanormVarianten.Sort();
+            }
+            try
+            {
+                Assert.Equal(18, generator.GenerateProductEntries(stand));
+            }
+            finally
+            {
+                generator.Close();
+                itemGroup.SetValue(stand, group);
+                foreach (var pair in references) pair.Key.Auszuwerten = pair.Value;
+                stand.DatanormVarianten.Remove(missing);
+            }
 
             var files = Directory.GetFiles(folder, "DATANORM.0*").OrderBy(f => f).Select(Path.GetFileName).ToList();
             Assert.True(splitSize == 0 ? files.Count == 1 : files.Count > 1, string.Join(",", files));
@@ -231,8 +265,8 @@ namespace DataNormGenerator.Tests
             int articles = 0;
             foreach (string name in files)
             {
-                string label = name == "DATANORM.001" ? "Artikeldatensätze" : "Fensterbänke";
-                var defined = new List<string>();
+                string label = name == "DATANORM.001" || !asShipped ? "Artikeldatensätze" : "Fensterbänke";
+                var defined = new List<string> { "" };
                 var records = Lines(folder, name).Select(l => l.Split(';')).ToArray();
                 Assert.Equal(label, records[0][5]);
                 Assert.Equal("T", records[1][0]);
@@ -240,6 +274,7 @@ namespace DataNormGenerator.Tests
                 {
                     if (r[0] == "T" && r[4] == "01" || r[0] == "G" && r[3] == "01") defined.Add(r[2]);
                     if (r[0] == "A") Assert.Subset(new HashSet<string>(defined), new HashSet<string> { r[19], r[23] });
+                    if (r[0] == "A") Assert.Equal(asShipped || r[16].Substring(2, 3) != "250", r[19] != "");
                     if (r[0] == "D") Assert.Contains(r[6], defined);
                     if (r[0] == "A") longTexts.Add(r[23]);
                     if (r[0] == "A") articles++;
