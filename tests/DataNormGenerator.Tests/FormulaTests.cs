@@ -140,6 +140,7 @@ namespace DataNormGenerator.Tests
         [InlineData("A&B=\"12\"", true)]
         [InlineData("MAX(A;B)+1=3", true)]
         [InlineData("-- nur Kommentar", true)]
+        [InlineData("(A+2)=(B+1)", true)]
         public void Formelauswerten_ComparisonsAndLogic(string formula, bool expected)
         {
             Assert.Equal(expected, new FormelEvaluator(Table()).Formelauswerten(formula));
@@ -157,6 +158,11 @@ namespace DataNormGenerator.Tests
             Assert.False(fe.Formelauswerten(condition.Formula));
             fe.ClearCache();
             Assert.False(fe.Formelauswerten(condition));
+            // a copy has a cache of its own
+            var copy = new FormelEvaluator(fe);
+            Assert.False(copy.Formelauswerten(condition));
+            copy.Hashtable["A"] = 1;
+            Assert.False(copy.Formelauswerten(condition));
         }
 
         [Fact]

@@ -187,6 +187,27 @@ namespace DataNormGenerator.Tests
             Assert.Equal(35, dn.VariantenZurKombiNummer(Combi("AL25020009006")));
             Assert.Same(dn, DatanormStandManager.GetDatanormStand("FBALU000100000Z"));
             Assert.Equal(Combi("AL25020009006"), DatanormStandManager.GetVarianten("FBALU000100000Z"));
+
+            // a stand added to a call whose stands are cached already is found too
+            DV_Aufruf call = dn.Aufruf;
+            var added = (DatanormStand)call.DatanormStaende.GetNew();
+            added.SortNr = 3;
+            added.ShortTextStart = "FBNEU";
+            added.Status = (DNStandStatus)1;
+            TableMapping mapping = DataStorage.Connection.TableMappings.GetMappingFromType(typeof(DatanormStand));
+            TableRights rights = mapping.Rights;
+            try
+            {
+                mapping.Rights = TableRights.ALL;
+                added.Save();
+                call.DatanormStaende.Add(added);
+                Assert.Same(added, DatanormStandManager.GetDatanormStand("FBNEU0003000000"));
+            }
+            finally
+            {
+                mapping.Rights = rights;
+                call.DatanormStaende.Remove(added);
+            }
         }
 
         [Fact]
@@ -212,6 +233,7 @@ namespace DataNormGenerator.Tests
             Assert.Equal(1000, position.GetValue(1));
             Assert.Equal("1000", position.FormelWert("L.WERT"));
             position.SetValue(1, 1230);
+            Assert.Equal("1230", position.FormelWert("L.WERT"));
             position.SB_Stand = fb; // the same call with fitting values keeps them
             Assert.Equal(1230, position.GetValue(1));
 
@@ -311,6 +333,23 @@ namespace DataNormGenerator.Tests
             Assert.Equal(31096, scales[1, key, new DateTime(2099, 1, 1)].Preis);
             Assert.Equal(20930, rule.GetDetail(1, exhibit, new FormelEvaluator(Values(rl, "AL15001250WSG")), Today).Preis);
             Assert.Throws<ArgumentOutOfRangeException>(() => scales.ForAmount(0, Today));
+            // a detail without variants yet is not indexed and stops no look-up
+            PriceDetailManager details = s1.PriceDetails;
+            PriceDetail first = details.Cast<PriceDetail>().First(), loose = new PriceDetail();
+            details.Add(loose);
+            try
+            {
+                Assert.Same(first, details[first.Varianten]);
+            }
+            finally
+            {
+                details.Remove(loose);
+            }
+            // a reload day without any access does not stop the daily reloads
+            var reload = typeof(PriceRule).GetField("m_Realod", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            reload.SetValue(rule, Today.AddDays(-1));
+            Assert.Same(scales, rule.MengenStaffel);
+            Assert.Equal(Today.AddDays(1), reload.GetValue(rule));
 
             Assert.Same(s1, scales.Matching(new PriceScale { Amount = 1 }));
             Assert.Same(s3, scales.Matching(new PriceScale { Amount = 1, ValidFrom = new DateTime(2099, 1, 1) }));
@@ -374,6 +413,7 @@ namespace DataNormGenerator.Tests
             Assert.Empty(fb.FindConnectedVariants(fb.Varianten["T"]));
             Assert.Equal(new[] { "B" }, rl.FindLimitingVariants(new List<Variante> { rl.Varianten["P"], rl.Varianten["H"] }).Select(v => v.Symbol));
             Assert.Empty(rl.FindLimitingVariants(new List<Variante> { rl.Varianten["P"] }));
+            Assert.Equal(new[] { "H" }, rl.FindLimitingVariants(new List<Variante> { rl.Varianten["P"], rl.Varianten["B"] }).Select(v => v.Symbol));
         }
 
         [Fact]
@@ -501,6 +541,7 @@ namespace DataNormGenerator.Tests
         [InlineData("Breite:150 mm\n<200 mm\n", "Breite:150 mm\n<200 mm\n", "Breite:150 mm\n<200 mm\n", "N1 Breite|mm|0|0|T.WERT", "N0 |mm|0|200|T.WERT")]
         [InlineData(" (1034;1033+1033 mm)", "1034$1033$1033$", " ($$$$;$$$$;$$$$ mm)", "T0 B| (| mm)|;|+|4")]
         [InlineData("Sonder", "Sonder", "Sonder", "A1 Sonder|\"L_Sonder\"", "A0 Nix|\"L_Sond\"")]
+        [InlineData("3.14159", "3.14159$", "", "I0 PI|0|-1|Right")]                     // decimals -1: unlimited
         public void Templates_EveryDetailKindInEveryOutput(string normal, string onlyInsertions, string placeholders, params string[] rows)
         {
             Text text = Template(null, rows);
@@ -530,6 +571,17 @@ namespace DataNormGenerator.Tests
             if (material != null) ht["M"] = material;
 
             Assert.Equal(hasText, text.TextDetails.HasText(null, ht));
+        }
+
+        [Fact]
+        public void Templates_TheQueriedSelectsCaseByItsBody_AndTopLevelSymbols()
+        {
+            Text text = Template(null, "S4 M", "C2 AL", "C0 KS", "I0 T.WERT|0|0|Right", "P0 .");
+
+            Assert.False(text.TextDetails.HasText("M", new Hashtable { ["M"] = "AL" })); // no body
+            Assert.True(text.TextDetails.HasText("M", new Hashtable { ["M"] = "KS" }));
+            Assert.Equal("M", text.TextDetails.GetSymbols(true));
+            Assert.Equal("M,T.WERT", text.TextDetails.GetSymbols());
         }
 
         [Theory]
@@ -643,6 +695,28 @@ namespace DataNormGenerator.Tests
             Assert.Equal(head, position.Varianten.TrimEnd());
             Assert.Equal(length, position.GetValue(1));
             Assert.Equal(addOns, position.AddOnText);
+        }
+
+        [Theory]
+        [InlineData("FBAL-E.", "Endkappen", "P1 FBAL", "A2 -E|\"Endkappen\"", "P0 .")] // an add-on before more details
+        [InlineData("FBAL.FBAL.", null, "P1 FBAL", "P2 .", "A0 -Z|\"Zuschnitt\"")]  // key left after a missed last add-on
+        public void OrderKeys_OptionalAddOnsWithinTheChain(string key, string addOns, params string[] rows)
+        {
+            var position = new Position();
+
+            Assert.Equal(addOns != null, Template(Data.Stand("FB"), rows).ParseOrderKey(key, position));
+            if (addOns != null) Assert.Equal(addOns, position.AddOnText);
+        }
+
+        [Fact]
+        public void OrderKeys_AFailedCaseLeavesNoValuesBehind()
+        {
+            // The case AL reads a width and then fails on "x"; the default takes the key as text.
+            Text text = Template(Data.Stand("FB"), "P1 FB", "S0 M", "C5 AL", "I4 T.WERT|0|0|Right", "P0 mm", "D0 ", "P0 200x");
+            var position = new Position();
+
+            Assert.True(text.ParseOrderKey("FB200x", position));
+            Assert.Equal("AL15010009010E", position.Varianten.TrimEnd()); // T of the first value, not 200
         }
 
         #endregion

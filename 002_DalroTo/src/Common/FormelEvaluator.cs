@@ -509,6 +509,8 @@ namespace DalroTo.Common
             // The handler list is taken as it is now; handlers attached to fe afterwards do not
             // reach the copy.
             ExecuteFunction = fe.ExecuteFunction;
+            // The copy starts with an empty condition cache of its own.
+            m_ConditionValues = new Dictionary<DalroTo.Sales.ProductCondition, bool>();
         }
         /// <summary>
         /// Erstellt einen Evaluator, wobei die Variablen ein Hash-Table übergeben werden.
@@ -1428,8 +1430,7 @@ namespace DalroTo.Common
         public bool Formelauswerten(ProductCondition condition)
         {
             // Results are cached per condition object and not recomputed when the table changes,
-            // so ClearCache is needed after changing variables; only an evaluator from the
-            // Hashtable constructor has this cache.
+            // so ClearCache is needed after changing variables; ConstantEvaluator has no cache.
             if (!m_ConditionValues.TryGetValue(condition, out bool result))
             {
                 m_ConditionValues.Add(condition, result = Formelauswerten(condition.Formula));
@@ -1465,9 +1466,9 @@ namespace DalroTo.Common
             // at its next AND.
             if ((i = FindOuterWord(ANDchars, s)) >= 0)
                 return Formelauswerten(s2.Substring(0, i)) && Formelauswerten(s2.Substring(i + 3));
-            else if (s[0] == '(' && s[s.Length - 1] == ')')
+            else if (s[0] == '(' && FindClosingBracket(s2, 0) == s.Length - 1)
             {
-                // Outer brackets are removed and the inside is evaluated anew.
+                // Brackets around the whole condition are removed and the inside is evaluated anew.
                 return Formelauswerten(s2.Substring(1, s2.Length - 2));
             }
             else if (s2[0] == '!')

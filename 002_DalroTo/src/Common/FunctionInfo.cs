@@ -76,7 +76,7 @@ namespace DalroTo.Common
                         // With repeatable parameters present, optional ones must be fewer than the
                         // loop group, because trailing optionals stand for a shortened last
                         // repetition.
-                        if ((m_OptionalCount++ == m_LoopCount) && (m_LoopCount > 0))
+                        if ((++m_OptionalCount == m_LoopCount) && (m_LoopCount > 0))
                             throw new ArgumentException("Es dürfen nur weniger optionale Parameter vorhanden sein, als wiederholbare Parameter!", nameof(parameters));
                         break;
 
@@ -229,8 +229,9 @@ namespace DalroTo.Common
             if (last == ParamUsage.InLoop)
                 text.AppendLine(")+");
             // One closing bracket per optional parameter, matching each '[' opened above, so
-            // nested optionals close together at the end.
-            for (int i = 0; i < m_OptionalCount; i++)
+            // nested optionals close together at the end; for "VDI" names m_OptionalCount also
+            // holds the loop group, which opened none.
+            for (int i = 0; i < m_OptionalCount - (m_Name.StartsWith("VDI") ? m_LoopCount : 0); i++)
                 text.Append(']');
             return text.ToString();
         }

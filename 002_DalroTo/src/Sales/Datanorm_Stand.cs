@@ -168,19 +168,13 @@ namespace DalroTo.Sales
         {
             get
             {
-                // Zero means "not yet computed", so with no variants the value is worked out again
-                // on every call.
-                if (m_MaxKombiNummer == 0)
-                {
-                    if (DatanormVarianten.Count == 0) return 0;
-                    // Uses the last variant in sort order, taking it as the one with the largest
-                    // factor. With factors 1, 3 and 6 and 4 values on the last variant, the result
-                    // is 6*4-1 = 23.
-                    DatanormVariante dn = DatanormVarianten[DatanormVarianten.Count - 1];
-                    // The result is cached and never reset, so variants added afterwards do not
-                    // raise it.
-                    m_MaxKombiNummer = dn.Factor * dn.ValueCount - 1;
-                }
+                // Worked out on every call, so variants added or changed afterwards count.
+                if (DatanormVarianten.Count == 0) return 0;
+                // Uses the last variant in sort order, taking it as the one with the largest
+                // factor. With factors 1, 3 and 6 and 4 values on the last variant, the result
+                // is 6*4-1 = 23.
+                DatanormVariante dn = DatanormVarianten[DatanormVarianten.Count - 1];
+                m_MaxKombiNummer = dn.Factor * dn.ValueCount - 1;
                 return m_MaxKombiNummer;
             }
         }
@@ -515,10 +509,9 @@ namespace DalroTo.Sales
                 {
                     if (startNr == dns.ArtikelnumberStart)
                         retVal = dns;
-                    // Caches every stand of that DV_Aufruf. Add throws if two stands share a
-                    // prefix or if a stand is already cached, for example after the cache was
-                    // filled from another path.
-                    s_StandDict.Add(dns.ArtikelnumberStart, dns);
+                    // Caches every stand of that DV_Aufruf; stands cached by an earlier lookup are
+                    // stored again, and of two stands sharing a prefix the later one stays.
+                    s_StandDict[dns.ArtikelnumberStart] = dns;
                 }
             }
             return retVal;

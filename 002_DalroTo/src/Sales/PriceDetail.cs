@@ -61,7 +61,7 @@ namespace DalroTo.Sales
         {
             m_Details.Clear();
             foreach (PriceDetail pd in this)
-                if (!m_Details.Contains(pd.Varianten)) m_Details.Add(pd.Varianten, pd);
+                if (!string.IsNullOrEmpty(pd.Varianten) && !m_Details.Contains(pd.Varianten)) m_Details.Add(pd.Varianten, pd);
         }
 
         internal void ClearHashTable()
@@ -129,12 +129,13 @@ namespace DalroTo.Sales
 
 		internal void DetailChanged(string sOld, PriceDetail pd)
 		{
-            // The detail is re-indexed under its new key only when it had an old key. A detail
-            // whose key was empty until now is left to the rebuild in the indexer.
+            // The detail is re-indexed under its new key only when it had an old key and no other
+            // detail holds the new one. A detail whose key was empty until now is left to the
+            // rebuild in the indexer.
             if (!string.IsNullOrEmpty(sOld) && m_Details != null)
 			{
 				if (m_Details.Contains(sOld)) m_Details.Remove(sOld);
-                if (!string.IsNullOrEmpty(pd.Varianten)) m_Details.Add(pd.Varianten, pd);
+                if (!string.IsNullOrEmpty(pd.Varianten) && !m_Details.Contains(pd.Varianten)) m_Details.Add(pd.Varianten, pd);
 			}
 		}
 

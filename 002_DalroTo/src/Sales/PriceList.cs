@@ -33,13 +33,13 @@ namespace DalroTo.Sales
 
         public PriceList()
         {
-            // The default currency is euro. The attribute defaults below document these values but
-            // do not set them.
+            // The default currency is euro, and the colour factors start at their default 100.
             PriceListState = PriceListStates.Neu;
             m_UnitSymbol = "€";
             m_SmallUnit = "ct";
             m_UnitLong = "Euro";
             m_UnitShort = "EUR";
+            m_FaktorPerl = m_FaktorLeucht = m_FaktorAlu = 100;
         }
 
         public string AdditionalText

@@ -155,10 +155,9 @@ namespace DalroTo.Sales
                     }
                     else
                     {
-                        // The reload happens only when the current date equals the stored next-day
-                        // date exactly. If no access happens on that day, later dates never match
-                        // again.
-                        if (DateTime.Today.Equals(m_Realod))
+                        // The reload happens on the first access from the stored next-day date on,
+                        // also after a reload that threw and left Loaded false.
+                        if (DateTime.Today >= m_Realod)
                         {
                             m_PreisStaffel.Loaded = false;
                             int count = m_PreisStaffel.Count;

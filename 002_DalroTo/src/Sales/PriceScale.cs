@@ -39,7 +39,7 @@ namespace DalroTo.Sales
                     // as already past.
                     if (m_ValidFrom < DateTime.Now && PriceDetails.Count > 0)
                         throw new InvalidOperationException("Der Start bereits gültiger Preisskalen darf nicht mehr verändert werden!");
-                    if (value < DateTime.Now)
+                    if (value.Date < DateTime.Today)
                         throw new InvalidOperationException("Der Start darf nicht auf vergangene Daten gesetzt werden!");
                 }
                 m_ValidFrom = value.Date;

@@ -780,7 +780,7 @@ namespace DalroTo.Sales
                 }
             }
 
-            for (int i = 0; i < maxSortVal; i++)
+            for (int i = 0; i < vCount.Length; i++)
             {
                 // A variant is limiting when it is connected to more than one given variant and is
                 // not itself given.

@@ -108,7 +108,7 @@ namespace DalroTo.Sales
 		{
 			get
 			{
-				return m_Variante.PadRight(24);
+				return (m_Variante ?? string.Empty).PadRight(24);
 			}
 
 			set
@@ -236,8 +236,9 @@ namespace DalroTo.Sales
 						Varianten = m_SB_Stand.GetStartVarianten();
 
 					// The custom dimensions belong to the old variant selection and are cleared
-					// along with it.
+					// along with it, and with them the formula values built from them.
 					m_Value1 = m_Value2 = m_Value3 = m_Value4 = 0;
+					m_Formelwerte = null;
 				}		
 			}
 		}
@@ -358,6 +359,8 @@ namespace DalroTo.Sales
 				default:
 					throw new ArgumentOutOfRangeException("number", number, "Es darf nur ein Wert von 1 bis 4 übergeben werden!");
 			}
+			// The formula values hold the dimensions and are rebuilt on the next access.
+			m_Formelwerte = null;
 		}
 		#endregion SetValue
 
@@ -408,6 +411,12 @@ namespace DalroTo.Sales
 					// The lookup is given the full untrimmed 29-character value with underscores,
 					// not the trimmed fields stored above.
 					VariantenWert variantenwert = variante.FindeVariantenWert(value);
+					if ( variantenwert == null )
+					{	// as in SB_Stand.GetFormelWerte: the raw code with INDEX -1
+						value_lok[variante.Symbol] = variante.GetVariantenSubstring(value).Replace(' ', '_');
+						value_lok[variante.Symbol + ".INDEX"] = -1;
+						continue;
+					}
 					#region Variante ohne Sondermass
 					// wenn es kein Sondermass gibt, kann das Problem hier nicht entstehen
 					if ( variante.Sondermass == 0 || !variantenwert.FuerRaster )

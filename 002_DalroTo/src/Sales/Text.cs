@@ -171,14 +171,18 @@ namespace DalroTo.Sales
 							while (builder.Length > 0 && char.IsWhiteSpace(builder[0])) builder.Remove(0, 1);
 							i = 0;
 							builder[0] = char.ToLower(builder[0], CultureInfo.InvariantCulture);
+							countSplitMarks = 0;
+							charsOnLine = 0;
+							firstFound = false;
+							nextCharMlo = false;
 						}
 						else
 						{
 							ch = builder[begin];
-							// An uppercase candidate is a hyphenation point: a hyphen ends the
-							// line and the letter starts the next line in lower case. Otherwise
-							// the break is at whitespace, which is dropped.
-							if (char.IsUpper(ch))
+							// An uppercase or digit candidate is a hyphenation point: a hyphen
+							// ends the line and the character starts the next line in lower case.
+							// Otherwise the break is at whitespace, which is dropped.
+							if (char.IsUpper(ch) || char.IsDigit(ch))
 							{
 								result.Append(builder.ToString(0, begin));
 								result.AppendLine("-");
@@ -498,6 +502,7 @@ namespace DalroTo.Sales
             bool gefunden = false;
             bool notFound = true;
             string origKey = orderSubkey;
+            Hashtable origHt = new Hashtable(ht);
             do
             {
                 td = m_TextDetails[nextID];
@@ -526,8 +531,10 @@ namespace DalroTo.Sales
                 }
                 if (!gefunden)
                 {
-                    // Only the key is restored; entries a failed branch put into ht remain.
+                    // The key and the values are restored, so a failed branch leaves nothing
+                    // behind for the next one.
                     orderSubkey = origKey;
+                    ht = new Hashtable(origHt);
                 }
             }
             while (nextID > 0 && !gefunden);
@@ -733,20 +740,22 @@ namespace DalroTo.Sales
                             }
                             else
                             {
-                                orderSubkey = prms[0] + orderSubkey;
+                                orderSubkey = mt.Value + orderSubkey;
                             }
                         }
                         else
                         {
                             // An add-on is optional: without a match, parsing goes on with the
-                            // next detail.
-                            if (nextID == 0 && string.IsNullOrEmpty(orderSubkey))
-                                gefunden = true;
+                            // next detail. At the chain end only an empty key matches.
+                            if (nextID == 0)
+                                gefunden = string.IsNullOrEmpty(orderSubkey);
                             else
                             {
                                 gefunden = ParseOrderSubKey(ref orderSubkey, ref ht, nextID);
                             }
                         }
+                        // The rest of the chain has been parsed above and is not walked again.
+                        nextID = 0;
                         break;
                     default:
                         throw new InvalidEnumArgumentException("Nicht erlaubten TextdetailTyp gefunden!");

@@ -135,7 +135,8 @@ namespace DalroTo.Sales
 						// inserted as literal text.
 						string[] insParts = td.Bezeichnung.Split('|');
 						int len = Convert.ToInt32(insParts[1]);
-						int round = Convert.ToInt32(insParts[2]); // -1 wird zu int.MaxValue
+						int round = Convert.ToInt32(insParts[2]);
+						if (round == -1) round = 15; // -1 (unbegrenzt) wird zu den meisten Stellen, die Math.Round zulässt
 						string insertion;
 					
 						if (fe.Hashtable.Contains(insParts[0]))
@@ -546,7 +547,7 @@ namespace DalroTo.Sales
 							if (wasEq)
 							{
 								wasEq = false;
-								bRet = (td.FolgeZeile > 0 || zeile < (this.Count - 1) && (td.FolgeZeile == 0 || td.FolgeZeile > zeile + 1));
+								bRet = (td.FolgeZeile > 0 || zeile < (this.Count - 1)) && (td.FolgeZeile == 0 || td.FolgeZeile > zeile + 1);
 								zeile = selFollowLine;
 								selFollowLine = 0;
 							}
@@ -660,9 +661,9 @@ namespace DalroTo.Sales
 				}
 
 				// In top-level mode the bodies of SELECT, IF and LOOP are skipped by jumping to
-				// the line before FolgeZeile; a FolgeZeile of 0 stops the scan.
+				// FolgeZeile; a FolgeZeile of 0 stops the scan.
 				if (onlyTopLevel && (td.TextdetailTyp == TextDetailTyp.Select || td.TextdetailTyp ==TextDetailTyp.If || td.TextdetailTyp == TextDetailTyp.Loop))
-					line = td.FolgeZeile-1;
+					line = td.FolgeZeile;
 				else line++;
 			} while ((line > start) && (line < end || end == 0) && (line < Count));
 			oSymbols.Sort();;
