@@ -91,7 +91,7 @@ namespace DataNormGenerator
         /// </summary>
         public int GenerateProductEntries(DatanormStand dnStand)
         {
-            int x = 0;
+            int generated = 0;
             if (dnStand.Status!=DNStandStatus.valid) return 0;
             m_DNstand = dnStand;
 
@@ -179,7 +179,7 @@ namespace DataNormGenerator
             // the error is logged.
             try
             {
-                x += GenerateVariantEntries();
+                generated += GenerateVariantEntries();
             }
             catch (Exception ee)
             {
@@ -191,7 +191,7 @@ namespace DataNormGenerator
 
             // Reset so a later call without an item group filter does not inherit this one.
             m_ArticleGroup = null;
-            return x;
+            return generated;
         }
         /// <summary>
         /// Mixed-radix index over the long-text variants in symbol order: with value counts 3 and 4
@@ -200,16 +200,16 @@ namespace DataNormGenerator
         /// </summary>
         private int LangTextNummer(Hashtable ht)
         {
-            int x = 0;
+            int nummer = 0;
             //Generinung POS in Abhängigkeit der Langtextvarianten
             foreach (string  t in m_LangTextSymbole)
             {
                 if (!m_DatanormVarianten.ContainsKey(t)) continue;
                 DatanormVariante v = m_DatanormVarianten[t];
-                x = x * v.ValueCount + v.IndexOf(ht[t].ToString());
+                nummer = nummer * v.ValueCount + v.IndexOf(ht[t].ToString());
             }
             
-            return x;
+            return nummer;
         }
         private int GenerateVariantEntries()
         {
@@ -342,12 +342,12 @@ namespace DataNormGenerator
 
                 //Dimtext ermitteln
                 articleDummy.DimText = null;
-                langTextNumber = m_Dimtext == null ? string.Empty : m_Dimtext.GetText(ht, 40, OutputTypes.Datei);
-                if(!string.IsNullOrEmpty(langTextNumber))
+                string dimText = m_Dimtext == null ? string.Empty : m_Dimtext.GetText(ht, 40, OutputTypes.Datei);
+                if(!string.IsNullOrEmpty(dimText))
                 {
                     foreach (DataNormText text in m_DimTextList)
                     {
-                        if (text.Text != langTextNumber) continue;
+                        if (text.Text != dimText) continue;
                         articleDummy.DimText = text;
                         break;
                     }
@@ -355,7 +355,7 @@ namespace DataNormGenerator
                     {
                         DataNormText newText = new DataNormText(
                             "DIMTX"+m_DimTextNr.IntToDatanorm("0123456789ABCDEFGHIJKLMNOPQRSTUVWXYZ").PadLeft(3,'0'),
-                            langTextNumber,
+                            dimText,
                             Datanormtexttypen.Dimtext);
                         articleDummy.DimText = newText;
                         m_DNfile.WriteText(newText);

@@ -49,13 +49,13 @@ namespace DataNormGenerator
 
         public int CompareTo(object obj)
         {
-            var voucher = obj as DataNormPreis;
+            var other = obj as DataNormPreis;
             // A null or non-DataNormPreis argument sorts before this instance.
-            if (voucher == null) return 1;
-            int retVal = m_ValidFrom.CompareTo(voucher.m_ValidFrom);
+            if (other == null) return 1;
+            int retVal = m_ValidFrom.CompareTo(other.m_ValidFrom);
             // Ties on the date are broken by ordinal-culture string comparison of the article
             // numbers.
-            if (retVal == 0) retVal = m_ArticleNumber.CompareTo(voucher.m_ArticleNumber);
+            if (retVal == 0) retVal = m_ArticleNumber.CompareTo(other.m_ArticleNumber);
             return retVal;
         }
 

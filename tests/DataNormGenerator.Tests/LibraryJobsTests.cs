@@ -346,7 +346,7 @@ namespace DataNormGenerator.Tests
                 details.Remove(loose);
             }
             // a reload day without any access does not stop the daily reloads
-            var reload = typeof(PriceRule).GetField("m_Realod", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var reload = typeof(PriceRule).GetField("m_NextReload", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
             reload.SetValue(rule, Today.AddDays(-1));
             Assert.Same(scales, rule.MengenStaffel);
             Assert.Equal(Today.AddDays(1), reload.GetValue(rule));

@@ -89,7 +89,7 @@ namespace DalroTo.Common
         /// <returns>Array der Teil-Zeichenketten.</returns>
         public static string[] MySplit(string values, char split)
         {
-            List<string> values2 = new List<string>();
+            List<string> pieces = new List<string>();
             // While inString is set, neither separators nor brackets count, so "a;b" inside quotes
             // stays one piece.
             bool inString = false;
@@ -120,7 +120,7 @@ namespace DalroTo.Common
                     {
                         // Das Minus einer Zahl in Exponentialdarstellung (z.B. 1E-5) trennt nicht.
                         if (c == '-' && last + 1 < i && "eE".IndexOf(values[i - 1]) > -1 && char.IsDigit(values[i - 2])) continue;
-                        values2.Add(values.Substring(last, i - last));
+                        pieces.Add(values.Substring(last, i - last));
                         last = i + 1;
                     }
                     switch (c)
@@ -150,8 +150,8 @@ namespace DalroTo.Common
             // Once a split has happened the rest is always added, so "a;" yields "a" and an empty
             // last piece; an empty input yields an empty array, and text without separator comes
             // back as its only element.
-            if ((last <= values.Length && last > 0) || (last == 0 && values.Length > 0)) values2.Add(values.Substring(last));
-            return values2.ToArray();
+            if ((last <= values.Length && last > 0) || (last == 0 && values.Length > 0)) pieces.Add(values.Substring(last));
+            return pieces.ToArray();
         }
         /// <summary>
         /// Ermittelt die in der Formel benötigten Wertesymbole.
@@ -234,9 +234,9 @@ namespace DalroTo.Common
         /// <returns>Array aller verwendeten Basis-Wertesymbolen.</returns>
         public static List<string> GetBaseSymbols(List<string> symbols)
         {
-            List<string> symbols2 = new List<string>();
+            List<string> baseSymbols = new List<string>();
             // A null list gives an empty result instead of an exception.
-            if (symbols == null) return symbols2;
+            if (symbols == null) return baseSymbols;
             foreach (string s in symbols)
             {
                 string s2 = s;
@@ -257,9 +257,9 @@ namespace DalroTo.Common
                     }
                 }
                 // Duplicates that appear after reduction collapse into one entry.
-                if (!symbols2.Contains(s2)) symbols2.Add(s2);
+                if (!baseSymbols.Contains(s2)) baseSymbols.Add(s2);
             }
-            return symbols2;
+            return baseSymbols;
         }
         /// <summary>
         /// Entfernt einen evtl. vorhandenen Kommentar.
@@ -369,13 +369,13 @@ namespace DalroTo.Common
             if (newLength < 1 || newLength > 4) throw new ArgumentOutOfRangeException(nameof(newLength), "Muss von 1 bis 4 sein!");
             if (oldLength == newLength) return source;
             // One '_' for each character of difference is appended or removed.
-            string stars = new string('_', Math.Abs(oldLength - newLength));
+            string underscores = new string('_', Math.Abs(oldLength - newLength));
             if (newLength < oldLength)
-                return Regex.Replace(source, BEFORE_SYMBOL_START + symbol + BEFORE_VALUE + "[A-Z0-9_]{" + newLength + "})" + stars + AFTER_VALUE, String.Empty);
+                return Regex.Replace(source, BEFORE_SYMBOL_START + symbol + BEFORE_VALUE + "[A-Z0-9_]{" + newLength + "})" + underscores + AFTER_VALUE, String.Empty);
             // When lengthening, the match is empty and sits right after a value of exactly
             // oldLength characters, so the underscores are inserted there: S=AB with lengths 2 to
             // 4 becomes S=AB__.
-            return Regex.Replace(source, BEFORE_SYMBOL_START + symbol + BEFORE_VALUE + "[A-Z0-9_]{" + oldLength + @"})(?=\k<Quote>($|[ )]))", stars);
+            return Regex.Replace(source, BEFORE_SYMBOL_START + symbol + BEFORE_VALUE + "[A-Z0-9_]{" + oldLength + @"})(?=\k<Quote>($|[ )]))", underscores);
         }
         /// <summary>
         /// ändert die Länge aller Einträge einer kommaseparierten Liste <paramref name="values"/> von <paramref name="oldLength"/> auf <paramref name="newLength"/>.
@@ -833,8 +833,8 @@ namespace DalroTo.Common
             bool escape = false;
             int word_found = 0,
                 bracket_depth = 0;
-            int word_length = formula.Length;
-            for (int position = start; position < word_length; position++)
+            int length = formula.Length;
+            for (int position = start; position < length; position++)
             {
                 if (escape)
                 {

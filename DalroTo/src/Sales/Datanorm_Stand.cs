@@ -274,10 +274,10 @@ namespace DalroTo.Sales
             int retVal = 0;
             foreach (DatanormVariante dn in DatanormVarianten)
             {
-                string x = (string) ht[dn.Symbol];
+                string wert = (string) ht[dn.Symbol];
 
                 // A symbol that is missing or empty in the table counts as not found.
-                int pos = String.IsNullOrEmpty(x) ? -1 : dn.IndexOf(x);
+                int pos = String.IsNullOrEmpty(wert) ? -1 : dn.IndexOf(wert);
                 if (pos < 0)
                 {
                     // A variant with only one value falls back to index 0 when it has no entry,

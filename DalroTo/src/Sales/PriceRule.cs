@@ -31,7 +31,7 @@ namespace DalroTo.Sales
         private bool m_OnlyOnce;
         private PriceVariantManager m_PreisVarianten;
         private PriceScaleManager m_PreisStaffel;
-        private DateTime m_Realod;
+        private DateTime m_NextReload;
         private bool m_ColorCheckDone;
         private Variante m_ColorVariant;
 
@@ -150,14 +150,14 @@ namespace DalroTo.Sales
                         // iterates m_PreisStaffel directly.
                         m_PreisStaffel = new PriceScaleManager(this);
                         BuildArrays();
-                        m_Realod = DateTime.Today.AddDays(1);
+                        m_NextReload = DateTime.Today.AddDays(1);
                         m_PreisStaffel.Loaded = true;
                     }
                     else
                     {
                         // The reload happens on the first access from the stored next-day date on,
                         // also after a reload that threw and left Loaded false.
-                        if (DateTime.Today >= m_Realod)
+                        if (DateTime.Today >= m_NextReload)
                         {
                             m_PreisStaffel.Loaded = false;
                             int count = m_PreisStaffel.Count;
@@ -166,7 +166,7 @@ namespace DalroTo.Sales
                             // keep the arrays they were built with.
                             if (count < m_PreisStaffel.Count)
                                 BuildArrays(count);
-                            m_Realod = DateTime.Today.AddDays(1);
+                            m_NextReload = DateTime.Today.AddDays(1);
                             m_PreisStaffel.Loaded = true;
                         }
                         else

@@ -535,9 +535,9 @@ namespace DalroTo.Sales
 		{
 			if( priceList == null )
 				return decimal.Zero;
-			// t192 sums base prices and t202 sums surcharges and addon prices over all parts.
-			int t192 = 0;
-			int t202 = 0;
+			// Base prices and extra charges (surcharges and addon prices) are summed over all parts.
+			int basePrices = 0;
+			int extraCharges = 0;
 
 			Hashtable ht = fe.Hashtable;
 
@@ -632,13 +632,13 @@ namespace DalroTo.Sales
 				    }
 				}
 
-				t192 += sum;
-				t202 += extraCharge;
+				basePrices += sum;
+				extraCharges += extraCharge;
 
 				firstTime = false;
 			}
 
-			decimal d = (t192 + t202);
+			decimal d = (basePrices + extraCharges);
 
 			// The result is divided by the price list's period divisor.
 			return d / priceList.PeriodDivisor;
@@ -912,14 +912,14 @@ namespace DalroTo.Sales
                 {
 					// Addons with the prefix "Symbol:" are evaluated on a copy. Their results go
 					// back into ht as "Symbol.x".
-					var ht3 = new Hashtable(ht);
+					var addOnValues = new Hashtable(ht);
                     string start = v.Symbol + ":";
-                    AddZusatzwerte(ht3, start);
-                    foreach (string key in ht3.Keys)
+                    AddZusatzwerte(addOnValues, start);
+                    foreach (string key in addOnValues.Keys)
                     {
                         if (key.StartsWith(start))
                         {
-                            ht[key.Replace(':', '.')] = ht3[key];
+                            ht[key.Replace(':', '.')] = addOnValues[key];
                         }
                     }
 

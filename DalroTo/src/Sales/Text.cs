@@ -103,7 +103,7 @@ namespace DalroTo.Sales
             StringBuilder builder = TextDetails.GetText(GetEvaluator( ht), type);
             StringBuilder result = new StringBuilder();
 			bool firstFound = false;
-            bool nextCharMlo = false;
+            bool afterSplitMark = false;
 			int charsOnLine = 0;
 
             // int.MinValue returns the evaluated text raw, with all marks still in it. A width of
@@ -122,20 +122,20 @@ namespace DalroTo.Sales
 					int end = i;
 					char ch = builder[i];
 
-                    if (char.IsLetterOrDigit(ch) || nextCharMlo)
+                    if (char.IsLetterOrDigit(ch) || afterSplitMark)
 					{
 						charsOnLine++;
-                        if ((char.IsUpper(ch) || char.IsDigit(ch)) || nextCharMlo)
+                        if ((char.IsUpper(ch) || char.IsDigit(ch)) || afterSplitMark)
 						{
 							if (charsOnLine == 1) firstFound = true;
 							if (charsOnLine > 2 && !firstFound)
 							{
                                 // Only hyphenation points that still fit on the line become break
                                 // candidates.
-                                if (i <= columns - 1 && !nextCharMlo) begin = i;
+                                if (i <= columns - 1 && !afterSplitMark) begin = i;
 								end++;
 							}
-							nextCharMlo = false;
+							afterSplitMark = false;
 						}
 						else
 						{
@@ -147,12 +147,12 @@ namespace DalroTo.Sales
                         if (ch == '^') // Line break mark
                         {
                             countSplitMarks++;
-                            nextCharMlo = true;
+                            afterSplitMark = true;
                         }
 
 						firstFound = false;
 						if (charsOnLine == 0 || char.IsWhiteSpace(ch)) begin = i;
-						if (!nextCharMlo)
+						if (!afterSplitMark)
 						{
 							charsOnLine = 0;
 						}
@@ -174,7 +174,7 @@ namespace DalroTo.Sales
 							countSplitMarks = 0;
 							charsOnLine = 0;
 							firstFound = false;
-							nextCharMlo = false;
+							afterSplitMark = false;
 						}
 						else
 						{
@@ -201,7 +201,7 @@ namespace DalroTo.Sales
 							charsOnLine = 0;
 							begin = 0;
 							firstFound = false;
-							nextCharMlo = false;
+							afterSplitMark = false;
 						}
 					}
 					else
@@ -217,7 +217,7 @@ namespace DalroTo.Sales
 							charsOnLine = 0;
 							begin = 0;
 							firstFound = false;
-							nextCharMlo = false;
+							afterSplitMark = false;
 						}
 						else
 						{
@@ -285,7 +285,7 @@ namespace DalroTo.Sales
             int charsOnLine = 0;
             bool firstFound = false;
 
-            bool nextCharMlo = false;
+            bool afterSplitMark = false;
             StringBuilder sb = new StringBuilder(input.Length);
             for (int i = 0; i < input.Length; i++)
             {
@@ -308,7 +308,7 @@ namespace DalroTo.Sales
                     }
                     else 
                     {
-                        if (!firstFound && charsOnLine > 1 && !nextCharMlo)
+                        if (!firstFound && charsOnLine > 1 && !afterSplitMark)
                         {
                             ch = char.ToLower(ch, CultureInfo.InvariantCulture);
                             splitPos.Add(sb.Length);
@@ -324,15 +324,15 @@ namespace DalroTo.Sales
                 }
 
                 // A '^' directly after '^' is output itself, so "^^" yields "^".
-                if (ch == '^' && !nextCharMlo) // Line break mark
+                if (ch == '^' && !afterSplitMark) // Line break mark
                 {
-                    nextCharMlo = true;
+                    afterSplitMark = true;
                 }
                 else
                 {
                     if (ch == ' ') splitPos.Add(sb.Length);
                     sb.Append(ch == '_' ? ' ' : ch);
-                    nextCharMlo = false;
+                    afterSplitMark = false;
                 }
             }
             return sb.ToString();
@@ -348,7 +348,7 @@ namespace DalroTo.Sales
             int charsOnLine = 0;
             bool firstFound = false;
 
-            bool nextCharMlo = false;
+            bool afterSplitMark = false;
             StringBuilder sb = new StringBuilder(input.Length);
             for (int i = 0; i < input.Length; i++)
             {
@@ -371,7 +371,7 @@ namespace DalroTo.Sales
                     }
                     else 
                     {
-                        if (!firstFound && charsOnLine > 1 && !nextCharMlo)
+                        if (!firstFound && charsOnLine > 1 && !afterSplitMark)
                         {
                             ch = char.ToLower(ch, CultureInfo.InvariantCulture);
                             sb.Append(shy);
@@ -388,14 +388,14 @@ namespace DalroTo.Sales
                     }
                 }
 
-                if (ch == '^' && !nextCharMlo) // Line break mark
+                if (ch == '^' && !afterSplitMark) // Line break mark
                 {
-                    nextCharMlo = true;
+                    afterSplitMark = true;
                 }
                 else
                 {
                     if (ch == '_') sb.Append(nbsp); else sb.Append(ch);
-                    nextCharMlo = false;
+                    afterSplitMark = false;
                 }
             }
             return sb.ToString();

@@ -67,7 +67,7 @@ namespace DalroTo.Sales
 			// 0 ends the current block, so a nested call returns when its block reaches a line
 			// with FolgeZeile 0.
 			int zeile = start;
-			string SelectSymbol = null;
+			string selectValue = null;
 			int selFollowLine = 0;
 			do
 			{
@@ -87,19 +87,19 @@ namespace DalroTo.Sales
 						}
 						// Only one SELECT is active per call level; a nested SELECT inside a CASE
 						// runs in its own recursive call and does not overwrite this one.
-						SelectSymbol = fe.Hashtable[td.Bezeichnung].ToString();
+						selectValue = fe.Hashtable[td.Bezeichnung].ToString();
 						selFollowLine = td.FolgeZeile;
 						zeile++;
 						break;
 					}
 					case TextDetailTyp.Case:
 					{
-						if (string.IsNullOrEmpty(SelectSymbol))
+						if (string.IsNullOrEmpty(selectValue))
 							throw new InvalidOperationException("CASE ohne SELECT in Zeile " + td.SortNr + " vom Text " + ((Text)Parent).Bezeichnung);
 					
 						// Bezeichnung is matched with Contains, so a CASE label "AB" matches the
 						// select values "A", "B" and "AB".
-						if (td.Bezeichnung.Contains(SelectSymbol))
+						if (td.Bezeichnung.Contains(selectValue))
 						{
 							// A FolgeZeile pointing at the very next line means the CASE has no
 							// body of its own.
@@ -407,13 +407,13 @@ namespace DalroTo.Sales
 								sb.Append(parts[0]);
 								sb.Append(':');
 							}
-							var type2 = value.GetType();
+							var valueType = value.GetType();
 							// Strings are classes without an Item indexer and are appended as they
 							// are; indexers keyed by an enum print one value per enum member,
 							// joined with ';'.
-							if (type2.IsClass)
+							if (valueType.IsClass)
 							{
-								var item = type2.GetProperty("Item");
+								var item = valueType.GetProperty("Item");
 								if (item != null)
 								{
 									double warnThreshold = Convert.ToDouble(parts[3]);
@@ -440,22 +440,22 @@ namespace DalroTo.Sales
 								else
 									sb.Append(value.ToString());
 							}
-							else if (type2.IsArray)
+							else if (valueType.IsArray)
 							{
 								double warnThreshold = Convert.ToDouble(parts[3]);
 
 								var array = (Array) value;
 								var list = new List<string>();
-								var dummy = (double) array.GetValue(0);
+								var element = (double) array.GetValue(0);
 								// The first array element uses twice the threshold, all later ones
 								// the plain threshold; the array must hold doubles and not be
 								// empty.
-								list.Add(dummy < warnThreshold * 2? "<" + parts[3] : string.Format(formatString, dummy));
+								list.Add(element < warnThreshold * 2? "<" + parts[3] : string.Format(formatString, element));
 								
 								for (int i = 1; i < array.Length; i++)
 								{
-									dummy = (double)array.GetValue(i);
-									list.Add(dummy < warnThreshold ? "<" + parts[3] : string.Format(formatString, dummy));
+									element = (double)array.GetValue(i);
+									list.Add(element < warnThreshold ? "<" + parts[3] : string.Format(formatString, element));
 								}
 								sb.Append(string.Join(" ", list.ToArray()));
 							}
@@ -465,8 +465,8 @@ namespace DalroTo.Sales
 								{
 									// Values that cannot be converted to double are appended
 									// unformatted.
-									double intValue = (double) Convert.ChangeType(value, typeof(double));
-									sb.Append(intValue < Convert.ToDouble(parts[3]) ? "<" + parts[3] : string.Format(formatString, intValue));
+									double doubleValue = (double) Convert.ChangeType(value, typeof(double));
+									sb.Append(doubleValue < Convert.ToDouble(parts[3]) ? "<" + parts[3] : string.Format(formatString, doubleValue));
 								}
 								catch (Exception)
 								{
@@ -506,7 +506,7 @@ namespace DalroTo.Sales
 			// by whether it has a body rather than by its content.
 			bool bRet = false;
 			int zeile = start;
-			string SelectSymbol = string.Empty;
+			string selectValue = string.Empty;
 			bool wasEq = false;
 			int selFollowLine = 0;
 			do
@@ -526,12 +526,12 @@ namespace DalroTo.Sales
 							wasEq = false;
 							// A missing select value becomes "*", so only CASE labels containing
 							// "*" match.
-							SelectSymbol = "*";
+							selectValue = "*";
 						}
 						else
 						{
 							wasEq = td.Bezeichnung == symbol;
-							SelectSymbol = ht[td.Bezeichnung].ToString();
+							selectValue = ht[td.Bezeichnung].ToString();
 						}
 						selFollowLine = td.FolgeZeile;
 						zeile++;
@@ -539,10 +539,10 @@ namespace DalroTo.Sales
 					}
 					case TextDetailTyp.Case:
 					{
-						if(string.IsNullOrEmpty(SelectSymbol))
+						if(string.IsNullOrEmpty(selectValue))
 							throw new InvalidOperationException("CASE ohne SELECT in Zeile " + td.SortNr + " vom Text " + ((Text)Parent).Bezeichnung);
 
-						if (td.Bezeichnung.Contains(SelectSymbol))
+						if (td.Bezeichnung.Contains(selectValue))
 						{
 							if (wasEq)
 							{
