@@ -74,7 +74,7 @@ namespace DataNormGenerator
             XmlStorage storage;
             if (DataStorage.Connected)
             {
-                storage = (XmlStorage)Dorvolia.DataAccess.Base.DataStorage.Connection;
+                storage = (XmlStorage)DataStorage.Connection;
                 storage.LoadFile("DATENRSA.XML");
             }
             else
@@ -347,8 +347,7 @@ namespace DataNormGenerator
                 e.NewValue = CheckState.Checked;
             }
 
-            DatanormVariante DNvar = m_DNvar;
-            if (DNvar == null) return;
+            if (m_DNvar == null) return;
             
             string newSelValues = String.Empty;
             for (int index = 0; index < clbVariantenwerte.Items.Count; ++index)
@@ -375,11 +374,11 @@ namespace DataNormGenerator
             {
                 clbVariantenwerte.SetItemChecked(clbVariantenwerte.SelectedIndex, true);
                 // No value would remain, so the stored selection is kept.
-                newSelValues = DNvar.SelectedValues;    // remain current
+                newSelValues = m_DNvar.SelectedValues;    // remain current
             }
 
 
-            DNvar.SelectedValues = newSelValues;
+            m_DNvar.SelectedValues = newSelValues;
 
             m_SettingsChanged = true;
         }

@@ -36,11 +36,11 @@ namespace DalroTo.Common
 
         public FunctionInfo(string name, string comment, Function function, ParamInfo[] parameters, Type returntype, ParamChecker checkParams)
         {
-            if ((object)name == null)
+            if (name == null)
                 throw new ArgumentNullException("name", "Es wurde kein Name übergeben!");
-            if ((object)comment == null)
+            if (comment == null)
                 throw new ArgumentNullException("comment", "Es wurde kein Kommentar übergeben!");
-            if ((object)function == null)
+            if (function == null)
                 throw new ArgumentNullException("function", "Es wurde keine Funktion übergeben!");
             m_Name = name;
             m_Comment = comment;

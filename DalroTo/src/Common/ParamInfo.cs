@@ -65,9 +65,9 @@ namespace DalroTo.Common
         {
             // Name and comment must be non-null; the type is stored as given, so a null type is
             // accepted and later read back as null.
-            if ((object)name == null)
+            if (name == null)
                 throw new ArgumentNullException("name", "Es wurde kein Name übergeben!");
-            if ((object)comment == null)
+            if (comment == null)
                 throw new ArgumentNullException("comment", "Es wurde kein Kommentar übergeben!");
             // Fields are readonly, so a ParamInfo never changes after construction and may be
             // shared between several FunctionInfo parameter lists.

@@ -14,14 +14,13 @@ namespace DalroTo.Common
         {
             int l = index;
             int r = index;
-            string f = formula;
             // Grows only when the character at index is itself a name character; otherwise the
             // range stays one character long.
-            if (IsFormulaNameChar(f[index]))
+            if (IsFormulaNameChar(formula[index]))
             {
-                while ((l > 0) && (IsFormulaNameChar(f[l - 1])))
+                while ((l > 0) && (IsFormulaNameChar(formula[l - 1])))
                     l--;
-                while ((r < f.Length - 1) && (IsFormulaNameChar(f[r + 1])))
+                while ((r < formula.Length - 1) && (IsFormulaNameChar(formula[r + 1])))
                     r++;
             }
             Left = l;

@@ -150,7 +150,7 @@ namespace DalroTo.Sales
                 Type t = Assembly.Load(prm[1].Split('.')[0]).GetType(prm[1]);
                 try
                 {
-                    foreach (string value in DataStorage.Connection.GetStringList(t, prm[2], (Filter)null))
+                    foreach (string value in DataStorage.Connection.GetStringList(t, prm[2], null))
                     {
                         // Each list value replaces every %s, e.g. symbol "%s mm" with values 10
                         // and 20 gives "10 mm" and "20 mm".

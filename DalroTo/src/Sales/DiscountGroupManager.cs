@@ -23,7 +23,7 @@ namespace DalroTo.Sales
 			String safeSymbol = symbol == null ? null : symbol.Replace("'", "''");
 			Filter filter = new SimpleFilter("Symbol", "='" + safeSymbol + "'");
 			if(onlyActive)
-				filter &= (Filter)new SimpleFilter("Active", (Int32)E_Boolean.True);
+				filter &= new SimpleFilter("Active", (Int32)E_Boolean.True);
 				
 			return filter;
 		}

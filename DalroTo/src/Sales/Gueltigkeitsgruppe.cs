@@ -487,7 +487,7 @@ namespace DalroTo.Sales
         public new Gueltigkeitsvariante this[int index]
         {
             get { return (Gueltigkeitsvariante) base[index]; }
-            set { base[index] = (Gueltigkeitsvariante)value; }
+            set { base[index] = value; }
         }
 
         public new Gueltigkeitsvariante GetNew()

@@ -355,8 +355,7 @@ namespace DalroTo.Sales
                     st[i] = c == '_' ? ' ' : c;
                 }
             }
-            PriceDetail detail = null;
-            detail = MengenStaffel[amount, st.ToString(), filter, date];
+            PriceDetail detail = MengenStaffel[amount, st.ToString(), filter, date];
             if (faktor > 1 && detail != null)
             {
                 // The detail is copied before it is scaled, so the shared cached detail keeps its

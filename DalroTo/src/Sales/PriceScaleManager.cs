@@ -75,7 +75,7 @@ namespace DalroTo.Sales
         {
             get
             {
-                return this[amount, varianten, (ValueCatalogEntry)null, evaluationDate];
+                return this[amount, varianten, null, evaluationDate];
             }
         }
 
@@ -120,7 +120,7 @@ namespace DalroTo.Sales
         {
             get
             {
-                return this[amount, ht, (ValueCatalogEntry)null, evaluationDate];
+                return this[amount, ht, null, evaluationDate];
             }
         }
 

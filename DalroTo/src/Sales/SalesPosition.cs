@@ -169,7 +169,7 @@ namespace DalroTo.Sales
 		{
 			get
 			{
-				return Convert.ToInt32(m_Menge);
+				return m_Menge;
 			}
 
 			set
@@ -428,7 +428,7 @@ namespace DalroTo.Sales
 					#region Variante mit Sondermass
 					// Formula values for the current dimension must be added first, because the
 					// additional values and the active grid below are derived from this table.
-					variante.AddFormelWerte((IVariantenWert)variantenwert, GetValue(variante.Sondermass), value_lok);
+					variante.AddFormelWerte(variantenwert, GetValue(variante.Sondermass), value_lok);
 					// The additional values are prefixed with the variant symbol, so each
 					// dimensional variant keeps its own entries in the shared table.
 					m_SB_Stand.AddZusatzwerte(value_lok, variante.Symbol + ".");
@@ -442,7 +442,7 @@ namespace DalroTo.Sales
 							// the formula values are added again so the corrected measure
 							// overwrites the old one.
 							SetValue(variante.Sondermass, aktives.Correct(variantenwert.Wert));
-							variante.AddFormelWerte((IVariantenWert)variantenwert, GetValue(variante.Sondermass), value_lok);
+							variante.AddFormelWerte(variantenwert, GetValue(variante.Sondermass), value_lok);
 						}
 					}
 					#endregion Variante mit Sondermass

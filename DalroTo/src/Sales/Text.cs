@@ -94,8 +94,7 @@ namespace DalroTo.Sales
 		{
             // The evaluator works on a copy, so values it adds never reach the caller's table;
             // null gives an empty table.
-            FormelEvaluator ev = new FormelEvaluator(ht == null ? new Hashtable() : new Hashtable(ht));
-            return ev;
+            return new FormelEvaluator(ht == null ? new Hashtable() : new Hashtable(ht));
 		}
 
 		public string GetText(Hashtable ht, int columns, OutputTypes type)
