@@ -119,9 +119,9 @@ namespace DataNormGenerator
             {
                 if (text.SB_Stand.Bezeichnung != m_Stand.Bezeichnung) continue;
                 if (text.Language.CultureName != "de") continue;
-                if (text.TextTyp.Bezeichnung == "Langtext") m_Langtext = text;
+                if (text.TextTyp.Bezeichnung == TextTyp.LANGTEXT) m_Langtext = text;
                 if (text.TextTyp.Bezeichnung == "Kurztext") m_Kurztext = text;
-                if (text.TextTyp.Bezeichnung == "Dimtext") m_Dimtext = text;
+                if (text.TextTyp.Bezeichnung == TextTyp.DIMTEXT) m_Dimtext = text;
             }
             // A dimension text is optional, but short and long texts are both required.
             if (m_Kurztext == null || m_Langtext == null) return 0;

@@ -105,7 +105,7 @@ namespace DalroTo.Sales
             {
                 // Only order-code texts of stands that are not in post state and serve offers or
                 // orders are tried. The first one that parses wins.
-                if (txt.TextTyp.Bezeichnung != "Bestellkürzel" || txt.SB_Stand.IsInPostState)
+                if (txt.TextTyp.Bezeichnung != TextTyp.BESTELLKUERZEL || txt.SB_Stand.IsInPostState)
                     continue; // Nur Bestellkürzel-Texte prüfen
 
                 Text relatedText = null;
