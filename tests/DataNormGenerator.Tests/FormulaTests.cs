@@ -8,7 +8,7 @@ using Xunit;
 namespace DataNormGenerator.Tests
 {
     /// <summary>
-    /// L1 formula evaluation, L2 formula rewriting, L3 function descriptions (FormelEvaluator,
+    /// Formula evaluation, formula rewriting and function descriptions (FormelEvaluator,
     /// Functions, Conversion, FunctionInfo, ParamInfo).
     /// </summary>
     public class FormulaTests
@@ -55,7 +55,7 @@ namespace DataNormGenerator.Tests
         #region Jobs
 
         [Fact]
-        public void L1_EvaluatesValuesTextsAndConditionsOverATable()
+        public void EvaluatesValuesTextsAndConditionsOverATable()
         {
             var fe = new FormelEvaluator(new Hashtable { ["A"] = 2, ["B"] = 3 });
             Assert.Equal(8, fe.ParseRealValue("A+B*2"));
@@ -64,7 +64,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L2_RewritesSymbolsAndVariantValues()
+        public void RewritesSymbolsAndVariantValues()
         {
             const string f = "STEINBILD=\"A0A0\" and B>2 -- alt";
             Assert.Equal(new[] { "STEINBILD", "B" }, FormelEvaluator.GetUsedSymbols(f));
@@ -73,7 +73,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L3_DescribesTheParametersOfAFunction()
+        public void DescribesTheParametersOfAFunction()
         {
             FunctionInfo fi = Functions.Function("RUNDEN");
             Assert.True(fi.IsValidCount(1));
@@ -84,7 +84,7 @@ namespace DataNormGenerator.Tests
 
         #endregion
 
-        #region L1 Auswertung
+        #region Auswertung
 
         [Theory]
         [InlineData("2+3*4", 14)]
@@ -227,7 +227,7 @@ namespace DataNormGenerator.Tests
 
         #endregion
 
-        #region L2 Umschreiben
+        #region Umschreiben
 
         [Theory]
         [InlineData("A+B.WERT*MIN(C;2)&\"xyz D\" -- E", new[] { "A", "B.WERT", "C" })]
@@ -377,7 +377,7 @@ namespace DataNormGenerator.Tests
 
         #endregion
 
-        #region L3 Funktionsbeschreibungen
+        #region Funktionsbeschreibungen
 
         [Theory]
         [InlineData("MIN", 0, false)]

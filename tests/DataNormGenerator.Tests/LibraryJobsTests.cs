@@ -14,7 +14,7 @@ using Xunit;
 namespace DataNormGenerator.Tests
 {
     /// <summary>
-    /// L4 to L11 of shared/JOBS.md through the library's own code on the shipped DATENRSA.XML:
+    /// The library's jobs through its own code on the shipped DATENRSA.XML:
     /// one test a job, then the rules the jobs rest on.
     /// </summary>
     public class LibraryJobsTests
@@ -75,7 +75,7 @@ namespace DataNormGenerator.Tests
         #region Jobs
 
         [Fact]
-        public void L4_TextsOfAStandForItsCombination()
+        public void TextsOfAStandForItsCombination()
         {
             SB_Stand fb = Data.Stand("FB");
             Hashtable ht = Values(fb, "AL15015009010");
@@ -94,7 +94,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L5_AnOrderKeyFillsTheCallersPosition()
+        public void AnOrderKeyFillsTheCallersPosition()
         {
             Data.Open();
             var position = new Position();
@@ -110,7 +110,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L6_PricesAStandInTheActivePriceList()
+        public void PricesAStandInTheActivePriceList()
         {
             SB_Stand fb = Data.Stand("FB");
             Hashtable ht = Values(fb, "AL15015009010");
@@ -127,7 +127,7 @@ namespace DataNormGenerator.Tests
         [InlineData("FB", "AL15015009010E", 1.296)]  // + 80 g end caps
         [InlineData("RL", "AL15001250WSG", 14.196)]  // 1500 * 1250 / 280 + 1500 * 4 + 1500
         [InlineData("RL", "AL30001250WSM", 30.992)]  // two parts of 1500 mm, the motor (2600 g) once
-        public void L7_WeighsAStandFromItsWeightRules(string aufruf, string head, double kg)
+        public void WeighsAStandFromItsWeightRules(string aufruf, string head, double kg)
         {
             SB_Stand stand = Data.Stand(aufruf);
 
@@ -135,7 +135,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L8_EnumeratesTheCombinationsTheValidityGroupsAllow()
+        public void EnumeratesTheCombinationsTheValidityGroupsAllow()
         {
             SB_Stand fb = Data.Stand("FB");
             var vars = new List<Variante> { fb.Varianten["M"], fb.Varianten["F"] };
@@ -174,7 +174,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L9_ArticleNumbersAndCombinationsBothWays()
+        public void ArticleNumbersAndCombinationsBothWays()
         {
             Data.Open();
             DatanormStand dn = DnStand("FBALU");
@@ -211,7 +211,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L10_APositionFollowsItsStand()
+        public void APositionFollowsItsStand()
         {
             SB_Stand fb = Data.Stand("FB"), rl = Data.Stand("RL");
             var position = new Position { SB_Stand = rl };
@@ -243,7 +243,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void L11_AddOnSymbolsIncludingListedOnes()
+        public void AddOnSymbolsIncludingListedOnes()
         {
             Data.Open();
             List<string> symbols = AddOnDescription.GetStaticManager.GetSymbols();

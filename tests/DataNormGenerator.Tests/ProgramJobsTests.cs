@@ -11,7 +11,7 @@ using Xunit;
 namespace DataNormGenerator.Tests
 {
     /// <summary>
-    /// The program jobs P1 to P8 of shared/JOBS.md, driven through FrmDNGenerator as a user runs it.
+    /// The program's jobs, driven through FrmDNGenerator as a user runs it.
     /// The business objects are shared by all forms of a run, so the values a test changes are put
     /// back afterwards.
     /// </summary>
@@ -171,7 +171,7 @@ namespace DataNormGenerator.Tests
         #endregion
 
         [Fact]
-        public void P1_StartShowsGroupsWithStands_AndAMissingFileGivesTheHintOnly()
+        public void StartShowsGroupsWithStands_AndAMissingFileGivesTheHintOnly()
         {
             // a question on closing would be answered, and show up in Dialogs
             UiDriver.AnswerMessage(DialogResult.No);
@@ -190,7 +190,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void P2_SelectingAStandListsItsChoosableVariantsAndTheirValues()
+        public void SelectingAStandListsItsChoosableVariantsAndTheirValues()
         {
             var form = Start();
             var combo = UiDriver.Control<ComboBox>(form, "cmbVarianten");
@@ -210,7 +210,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void P3_CheckingValuesRewritesSelectedValues_TheLastOneStays()
+        public void CheckingValuesRewritesSelectedValues_TheLastOneStays()
         {
             var form = Start();
             var farbe = ChooseVariant(form, "Fensterbank Aluminium", "Farbe");
@@ -226,7 +226,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void P4_GroupAndStandChecksFollowEachOther()
+        public void GroupAndStandChecksFollowEachOther()
         {
             var form = Start();
             Assert.False(Changed(form));
@@ -248,7 +248,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void P5_SaveSelectionWritesSettingsStandsAndValues()
+        public void SaveSelectionWritesSettingsStandsAndValues()
         {
             var form = Start();
             UiDriver.Control<CheckBox>(form, "chkSeparateGroups").Checked = false;
@@ -268,7 +268,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void P6_LoadSelectionRestoresChecksOptionsAndValues_ReportsGoneStands_RefusesNewerFiles()
+        public void LoadSelectionRestoresChecksOptionsAndValues_ReportsGoneStands_RefusesNewerFiles()
         {
             var saving = Start();
             UiDriver.Control<CheckBox>(saving, "chkSeparateGroups").Checked = false;
@@ -323,7 +323,7 @@ namespace DataNormGenerator.Tests
         private static string Kinds(string[][] records) => string.Concat(records.Select(r => r[0].Substring(0, 1)).Distinct().OrderBy(k => k));
 
         [Fact]
-        public void P7_GenerateWritesDatanorm5PerProductGroup_AndDatanorm4()
+        public void GenerateWritesDatanorm5PerProductGroup_AndDatanorm4()
         {
             var form = Start();
             string folder = Generate(form, out string[] errors);
@@ -364,7 +364,7 @@ namespace DataNormGenerator.Tests
         }
 
         [Fact]
-        public void P8_ClosingAfterAChangeAsks_YesSaves_NoCloses_CancelStays()
+        public void ClosingAfterAChangeAsks_YesSaves_NoCloses_CancelStays()
         {
             var form = Start();
             Node(form, "Fensterbank Kunststoff").Checked = true;
