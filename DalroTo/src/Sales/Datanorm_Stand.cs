@@ -40,8 +40,6 @@ namespace DalroTo.Sales
 		
         private DatanormVariantenManager m_DatanormVarianten;
 
-        private int m_MaxKombiNummer;
-
         /// <summary>
         /// Ist die Nummer gewählt?
         /// </summary>
@@ -174,8 +172,7 @@ namespace DalroTo.Sales
                 // factor. With factors 1, 3 and 6 and 4 values on the last variant, the result
                 // is 6*4-1 = 23.
                 DatanormVariante dn = DatanormVarianten[DatanormVarianten.Count - 1];
-                m_MaxKombiNummer = dn.Factor * dn.ValueCount - 1;
-                return m_MaxKombiNummer;
+                return dn.Factor * dn.ValueCount - 1;
             }
         }
         private string m_ArtikelnumberStart;
