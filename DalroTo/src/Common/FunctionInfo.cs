@@ -202,6 +202,7 @@ namespace DalroTo.Common
             StringBuilder text = new StringBuilder();
             ParamUsage last = ParamUsage.In;
             bool first = true;
+            int opened = 0;
             foreach (ParamInfo p in m_Parameter)
             {
                 // A change in usage starts a new help group: Out goes on the same line after
@@ -222,17 +223,18 @@ namespace DalroTo.Common
                 if (!first)
                     text.Append(", ");
                 if (p.Usage == ParamUsage.Optional)
+                {
                     text.Append('[');
+                    opened++;
+                }
                 text.AppendFormat(p.Comment, "n");
                 first = false;
             }
             if (last == ParamUsage.InLoop)
                 text.AppendLine(")+");
-            // One closing bracket per optional parameter, matching each '[' opened above, so
-            // nested optionals close together at the end; for "VDI" names m_OptionalCount also
-            // holds the loop group, which opened none.
-            for (int i = 0; i < m_OptionalCount - (m_Name.StartsWith("VDI") ? m_LoopCount : 0); i++)
-                text.Append(']');
+            // One closing bracket for each '[' opened above, so nested optionals close together at
+            // the end.
+            text.Append(']', opened);
             return text.ToString();
         }
     }
